@@ -111,7 +111,10 @@ namespace CPDLL
         /// Members rely on implicit positions, so Default is 0. Reordering or inserting members
         /// changes the numeric value of every stored or cast value after that point.
         /// </summary>
-        public enum EnumInfra { Default, PROD_BP, INTE_BP, PROD_CE, INTE_CE, PROD_BRED, INTE_BRED, PROD_BS, INTE_BS, PROD_CC, INTE_CC, PROD_IXBETRO, INTE_IXBETRO, PROD_PALATINE, INTE_PALATINE, PROD_TURBO, INTE_TURBO, PROD_MELVOMEX, INTE_MELVOMEX, DMZ_CE, DMZ_TURBO };
+        public enum EnumInfra { Default, PROD_BP, INTE_BP, PROD_CE, INTE_CE, PROD_BRED, INTE_BRED, PROD_BS, INTE_BS, PROD_CC, INTE_CC, PROD_IXBETRO, INTE_IXBETRO, PROD_PALATINE, INTE_PALATINE, PROD_TURBO, INTE_TURBO, PROD_MELVOMEX, INTE_MELVOMEX, DMZ_CE, DMZ_TURBO,
+            TORRETO_PP, TORRETO_UAT, BQSAV_PP, BTP_PP, CE_PP, IXBETRO_PP, PALATINE_PP, JALMERA_PP, TORRETO_RECETTE, TORRETO_INTEGRATION,
+            BQSAV_RECETTE, BTP_RECETTE, CE_RECETTE, IXBETRO_RECETTE, PALATINE_INTEGRATION, JALMERA_INTEGRATION, UAT_RAISIN, PROD_RAISIN,
+            NONE = Default };
         /// <summary>
         /// None exists so that GetValue can be asked for nothing. It always yields an empty string.
         /// </summary>
@@ -119,8 +122,8 @@ namespace CPDLL
         [Obfuscation(Exclude = false, Feature = "preset(maximum)")]
         public static string GetValue(EnumTypeValue key, EnumInfra Infra = EnumInfra.Default)
         {
-            // Every named EnumInfra member has its own case. The final default case serves Default
-            // and any integer cast to EnumInfra that is out of range.
+            // The members up to DMZ_TURBO have their own case. The final default case serves Default
+            // (NONE), the members after DMZ_TURBO and any integer cast to EnumInfra that is out of range.
             switch (Infra)
             {
                 case EnumInfra.PROD_BP:
