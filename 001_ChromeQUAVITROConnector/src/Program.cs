@@ -58,8 +58,9 @@ namespace ChromeQUAVITROConnector
                         }
                         break;
                     case Platform.Mac:
+                    case Platform.Linux:
                         {
-                            LogHelper.Debug("Plateforme de type Mac");
+                            LogHelper.Debug("Plateforme de type " + runningPlatform);
                             QUAVITROHelper.ListeDLL = @"/Volumes/NO NAME/Common/Lib/PortableCCP11/MacOSX/libgclib.dylib;/usr/local/lib/libeTPkcs11.dylib;/usr/local/lib/libidprimepkcs11.0.dylib;/usr/lib/ClassicClient/libgclib.dylib;/usr/local/lib/libCnfPkcs11.dylib;/usr/local/lib/ClassicClient/libgclib.dylib;/Library/Frameworks/GemaltoIDGo800PKCS11.framework/GemaltoIDGo800PKCS11;C:\Program Files\Gemalto\Classic Client\BIN\GCLIB.DLL;C:\Program Files (x86)\Gemalto\Classic Client\BIN\GCLIB.DLL;C:\WINDOWS\system32\CnfPkcs11v220.dll;C:\WINDOWS\system32\CnfPkcs11v220.x64.dll;C:\Program Files\3SkeyInstall\PDITokenInstall\lib\eToken.dll;C:\Program Files\3skey\Safenet\pdi\eToken.dll;C:\Program Files\Swift\Swift Token Client 2.0\PDITokenInstall\lib\eToken.dll;C:\Program Files (x86)\Sagem Securite\MorphoSmart Drivers\UsbSagMso_x64.sys";
                         }
                         break;
@@ -140,8 +141,8 @@ namespace ChromeQUAVITROConnector
                             }
                             if (line.StartsWith("PROXY_URL="))
                             {
-                                QUAVITROHelper.ForcePKCS11 = line.Replace("PROXY_URL=", "");
-                                LogHelper.Info("PROXY_URL =  " + QUAVITROHelper.ForcePKCS11);
+                                QUAVITROHelper.ProxyUrl = line.Replace("PROXY_URL=", "");
+                                LogHelper.Info("PROXY_URL =  " + QUAVITROHelper.ProxyUrl);
                             }
                             if (line.StartsWith("CERTINOMIS_TEMPO_MS="))
                             {
@@ -391,9 +392,82 @@ namespace ChromeQUAVITROConnector
 
         static void InitialiserConnecteur_OSX()
         {
+            string support = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Library", "Application Support");
+            InitialiserConnecteur_Unix(Path.Combine(support, "Google", "Chrome", "NativeMessagingHosts"), Path.Combine(support, "Mozilla", "NativeMessagingHosts"));
         }
         static void InitialiserConnecteur_Linux()
         {
+            string home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            InitialiserConnecteur_Unix(Path.Combine(home, ".config", "google-chrome", "NativeMessagingHosts"), Path.Combine(home, ".mozilla", "native-messaging-hosts"));
+        }
+
+        /// <summary>
+        /// As InitialiserConnecteur_Windows, but Chrome and Firefox read the manifests from per-user folders
+        /// (no registry) and want the host's absolute path.
+        /// </summary>
+        static void InitialiserConnecteur_Unix(string dossierChrome, string dossierFirefox)
+        {
+            string repertoireCourant = Directory.GetCurrentDirectory();
+            bool installationReussie = true;
+            string chemin = Path.Combine(repertoireCourant, "ChromeQUAVITROConnector.exe");
+            var manifestes = new Dictionary<string, object>
+            {
+                { Path.Combine(dossierChrome, "fr.jalmera.quavitro.host.json"), new { allowed_origins = new[] { "chrome-extension://<CHROME_EXTENSION_ID_1>/", "chrome-extension://<CHROME_EXTENSION_ID_2>/", "chrome-extension://<CHROME_EXTENSION_ID_3>/", "chrome-extension://<CHROME_EXTENSION_ID_4>/" },
+                    description = "fr.jalmera.quavitro.host", name = "fr.jalmera.quavitro.host", path = chemin, type = "stdio" } },
+                { Path.Combine(dossierFirefox, "fr.jalmera.quavitro.host.json"), new { description = "fr.jalmera.quavitro.host", name = "fr.jalmera.quavitro.host", path = chemin, type = "stdio",
+                    allowed_extensions = new[] { "<FIREFOX_EXTENSION_ID_1>", "<FIREFOX_EXTENSION_ID_2>" } } }
+            };
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(repertoireCourant, "log"));
+                LogHelper.Info("Initialisation du connecteur ...");
+                foreach (var manifeste in manifestes)
+                {
+                    try
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(manifeste.Key));
+                        File.WriteAllText(manifeste.Key, JsonConvert.SerializeObject(manifeste.Value, Formatting.Indented));
+                        LogHelper.Info("Création du fichier de manifeste " + manifeste.Key + " terminée avec succès");
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.Error("InitialiserConnecteur > Erreur lors de l'écriture du fichier de manifeste : " + ex.Message + ex.StackTrace);
+                        installationReussie = false;
+                    }
+                }
+                try
+                {
+                    string fichierVersion = Path.Combine(repertoireCourant, "version.txt");
+                    if (!File.Exists(fichierVersion))
+                    {
+                        File.WriteAllText(fichierVersion, VersionExecutable);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Error("InitialiserConnecteur > Erreur lors de l'écriture du fichier de version : " + ex.Message + ex.StackTrace);
+                    installationReussie = false;
+                }
+
+                string fichierInstallation = Path.Combine(repertoireCourant, "alreadyinstalled.txt");
+                if (installationReussie && File.Exists(fichierInstallation))
+                {
+                    return;
+                }
+                if (installationReussie)
+                {
+                    File.WriteAllText(fichierInstallation, "Installé le " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
+                }
+                using (FormExeAJour formExeAJour = new FormExeAJour(installationReussie))
+                {
+                    formExeAJour.Load += delegate (object sender, EventArgs e) { (sender as FormExeAJour).Visible = true; };
+                    formExeAJour.ShowDialog();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Error("InitialiserConnecteur > Erreur > " + ex.Message + ex.StackTrace);
+            }
         }
 
         static void InitialiserConnecteur()

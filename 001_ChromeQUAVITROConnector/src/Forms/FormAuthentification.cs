@@ -35,14 +35,14 @@ namespace ChromeQUAVITROConnector.Forms
 
 			nbCertificatsLoaded = 0;
 
-			Image Icone = Resources.ic_certif_24;
+			Image Icone = Properties.Resources.ic_certif_24;
 			string returnMessage = "";
-			List<ChromeQUAVITROConnector_DLL.Cert> certs = ChromeQUAVITROConnector_DLL.CertHelper.GetAllCertificates(ref returnMessage);
+			List<Cert> certs = CertHelper.GetAllCertificates(ref returnMessage);
 			if (certs == null || certs.Count == 0)
 			{
 				LogHelper.Info("Aucun certificat à afficher");
 			}
-			foreach (ChromeQUAVITROConnector_DLL.Cert cert in certs)
+			foreach (Cert cert in certs)
 			{
 				X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(cert.RawData));
 
@@ -132,9 +132,9 @@ namespace ChromeQUAVITROConnector.Forms
 				string returnMessage = string.Empty;
 				// The certificate is found again by matching its base64 raw data against the
 				// hidden x509Certificat column, which LoadCertificats filled from cert.RawData.
-				List<ChromeQUAVITROConnector_DLL.Cert> certObjects = ChromeQUAVITROConnector_DLL.CertHelper.GetAllCertificates(ref returnMessage);
-				ChromeQUAVITROConnector_DLL.Cert CertObject = null;
-				foreach (ChromeQUAVITROConnector_DLL.Cert c in certObjects)
+				List<Cert> certObjects = CertHelper.GetAllCertificates(ref returnMessage);
+				Cert CertObject = null;
+				foreach (Cert c in certObjects)
 				{
 					if (c.RawData.Equals(imgBase64))
 					{
@@ -237,9 +237,9 @@ namespace ChromeQUAVITROConnector.Forms
 
 				// selection du certificat
 				string returnMessage = string.Empty;
-				List<ChromeQUAVITROConnector_DLL.Cert> certObjects = ChromeQUAVITROConnector_DLL.CertHelper.GetAllCertificates(ref returnMessage);
-				ChromeQUAVITROConnector_DLL.Cert CertObject = null;
-				foreach (ChromeQUAVITROConnector_DLL.Cert c in certObjects)
+				List<Cert> certObjects = CertHelper.GetAllCertificates(ref returnMessage);
+				Cert CertObject = null;
+				foreach (Cert c in certObjects)
 				{
 					if (c.RawData.Equals(imgBase64))
 					{

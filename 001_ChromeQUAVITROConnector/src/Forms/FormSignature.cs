@@ -996,7 +996,7 @@ namespace ChromeQUAVITROConnector.Forms
                         daldeRexResponse.SignerSignedInfo(DaldeRexResponse.EnumMode.Logiciel, ref error);
                         break;
                     case EnumMode.Materiel:
-                        daldeRexResponse.SignerSignedInfo(DaldeRexResponse.EnumMode.Materiel, ref error, QUAVITROHelper.CodePin);
+                        daldeRexResponse.SignerSignedInfo(DaldeRexResponse.EnumMode.Materiel, ref error);
                         break;
                     case EnumMode.HSMLogiciel:
                         daldeRexResponse.SignerSignedInfo(DaldeRexResponse.EnumMode.HSMLogiciel, ref error);

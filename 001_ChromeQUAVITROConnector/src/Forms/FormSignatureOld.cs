@@ -1,6 +1,5 @@
 namespace ChromeQUAVITROConnector.Forms
 {
-	using ChromeQUAVITROConnector.ConnectorChrome;
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;
@@ -373,7 +372,7 @@ namespace ChromeQUAVITROConnector.Forms
             {
                 this.bgwSign.ReportProgress(0, "Génération de la signature ...");
                 string text = "";
-                List<Cert> allCertificates = ToolsNS.CertHelper.GetAllCertificates(ref text);
+                List<Cert> allCertificates = CertHelper.GetAllCertificates(ref text);
                 X509Certificate2 x509Certificate = new X509Certificate2(Convert.FromBase64String(QUAVITROHelper.X509Cert));
                 // FilterSerial becomes the chosen certificate's hex serial, which HexToDec
                 // converts for the response.
