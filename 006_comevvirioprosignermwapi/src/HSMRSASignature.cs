@@ -162,7 +162,6 @@ namespace com.evvirio.prosigner.mw.api
             objAttributes.Add(CKA.CKA_LABEL);
 
             // Find object with specified attributes
-            session.FindObjectsInit(objectAttributes);
         List<ObjectHandle> foundObjects = session.FindAllObjects(objectAttributes);
         
         // Only null or an empty list means no key; when several keys match, the first one is used.
@@ -190,13 +189,13 @@ namespace com.evvirio.prosigner.mw.api
         }
 
         /// <summary>
-        /// Builds the DER DigestInfo (algorithm OID plus hash) that PKCS#1 v1.5 signing expects. No
-        /// parameters are given to the algorithm identifier.
+        /// Builds the DER DigestInfo (algorithm OID plus hash) that PKCS#1 v1.5 signing expects, with
+        /// NULL parameters in the algorithm identifier.
         /// </summary>
         private byte[] CreateDigestInfo(byte[] hash, string hashOid)
         {
             DerObjectIdentifier doi = new DerObjectIdentifier(hashOid);
-            AlgorithmIdentifier ai = new AlgorithmIdentifier(doi, null);
+            AlgorithmIdentifier ai = new AlgorithmIdentifier(doi, DerNull.Instance);
             DigestInfo di = new DigestInfo(ai, hash);
             return di.GetDerEncoded();
         }

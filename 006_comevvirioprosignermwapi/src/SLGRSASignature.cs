@@ -170,7 +170,6 @@ namespace com.evvirio.prosigner.mw.api
             objAttributes.Add(CKA.CKA_LABEL);
 
             // Find object with specified attributes
-            session.FindObjectsInit(objectAttributes);
             List<ObjectHandle> foundObjects = session.FindAllObjects(objectAttributes);
 
             // Only null or an empty list means no key; when several keys match, the first one is
@@ -193,12 +192,13 @@ namespace com.evvirio.prosigner.mw.api
         }
 
         /// <summary>
-        /// Builds the DER DigestInfo (algorithm OID plus hash) that PKCS#1 v1.5 signing expects.
+        /// Builds the DER DigestInfo (algorithm OID with NULL parameters, plus hash) that PKCS#1
+        /// v1.5 signing expects.
         /// </summary>
         private byte[] CreateDigestInfo(byte[] hash, string hashOid)
         {
             DerObjectIdentifier doi = new DerObjectIdentifier(hashOid);
-            AlgorithmIdentifier ai = new AlgorithmIdentifier(doi, null);
+            AlgorithmIdentifier ai = new AlgorithmIdentifier(doi, DerNull.Instance);
             DigestInfo di = new DigestInfo(ai, hash);
             return di.GetDerEncoded();
         }
