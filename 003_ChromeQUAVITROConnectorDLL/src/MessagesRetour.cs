@@ -81,6 +81,8 @@ public static class MessagesRetour
 
     public static string ERR_20_PIN_LOCKED = "ERR_20_PIN_LOCKED ";
 
+    public static string ERR_21_MISSING_PIN_CODE = "ERR_21_MISSING_PIN_CODE";
+
     #endregion
 
     /// <summary>

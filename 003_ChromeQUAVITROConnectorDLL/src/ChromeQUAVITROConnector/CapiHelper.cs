@@ -104,9 +104,8 @@ namespace ChromeQUAVITROConnector
                 // OpenExistingOnly means a missing personal store throws instead of being created.
                 store.Open(OpenFlags.OpenExistingOnly);
 
-                X509Certificate2Collection cers = store.Certificates;
-                // The collection is already materialised, so closing the store before the loop
-                // does not affect the iteration.
+                // A copy: closing the store empties the store's own collection under Mono.
+                X509Certificate2Collection cers = new X509Certificate2Collection(store.Certificates);
                 store.Close();
                 bool bCertFind = false;
                 foreach (X509Certificate2 x509 in cers)

@@ -1,3 +1,5 @@
+// EnumMode (Cert, CertHelper, PKCS11Helper) is DaldeRexResponse.EnumMode under its short name: one type.
+global using EnumMode = ChromeQUAVITROConnector.DaldeRexResponse.EnumMode;
 using System;
 using System.Collections.Generic;
 

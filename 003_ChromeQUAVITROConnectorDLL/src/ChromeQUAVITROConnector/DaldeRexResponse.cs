@@ -24,7 +24,15 @@ namespace ChromeQUAVITROConnector
         {
             None = 0, // Pas défini
             CAPI = 1, // Utilisation de la Capi via le CPDLL
-            PKCS11 = 2 // Utilisation du PKCS#11 via le PKCS11Helper
+            // Materiel is declared before PKCS11 so that ToString() gives PKCS11 (FormAuthentification reads the name back)
+            Materiel = 2, // Nom de PKCS11 dans FormSignature : certificat sur carte ou token
+            PKCS11 = 2, // Utilisation du PKCS#11 via le PKCS11Helper
+            Logiciel = CAPI, // Nom de CAPI dans FormSignature : certificat du magasin
+            CLOUD = 3, // Certificat du service de signature (FormAuthentification)
+            HSMLogiciel = CLOUD, // Nom de CLOUD dans FormSignature
+            Standard = 4, // FormSignatureOld
+            Advanced = 5, // FormSignatureOld
+            Admin = 6 // FormSignatureOld
         }
 
         public enum EnumModeDaldeRexResponse
@@ -35,6 +43,10 @@ namespace ChromeQUAVITROConnector
             Ixbetro = 3, // Affichage de la définition de signature pour Ixbetro
             Coop = 4, // Affichage de la définition de signature pour les client Coop
             BTP = 5,
+            Attestation = QUAVITRO, // Nom de QUAVITRO dans FormSignature
+            ITCE = 6, // Facture ITCE : le HTML en base64 tient lieu de hash
+            FactureEnHash = ITCE, // Nom de ITCE dans FormSignature
+            UNIQUEMENT_DataUtil_sign = 7, // FormSignatureOld
         }
         #endregion
 

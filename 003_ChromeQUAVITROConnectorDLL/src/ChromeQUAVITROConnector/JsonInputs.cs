@@ -42,5 +42,13 @@ namespace ChromeQUAVITROConnector
 
         public static string versionInExtension = "versionInExtension";
 
+        public static string env = "env";
+        public static string forcerAffichageMac = "forcerAffichageMac";
+        public static string isHash = "isHash";
+        public static string dataHtmlB64WithDetails = "dataHtmlB64WithDetails";
+        public static string modeAuth = "modeAuth";
+        public static string csc = "csc";
+        public static string urlFromB64 = "urlFromB64";
+
     }
 }

@@ -544,6 +544,11 @@ namespace ChromeQUAVITROConnector
                 if (string.IsNullOrEmpty(QUAVITROHelper.CodePin))
                     throw new Exception(MessagesRetour.INF_01_NO_CODE_PIN);
 
+                // The cache is filled before any library is loaded here: with a cold cache, the
+                // GetNbTentativesRestantes call below would load and finalize the library while
+                // this call's session is open.
+                ListerCertificatsPKCS11_X509();
+
                 // On itère sur la liste des DLLs pour trouver la bonne
                 foreach (string str in QUAVITROHelper.ListeDLL.Split(';'))
                 {

@@ -37,7 +37,7 @@ namespace ChromeQUAVITROConnector_DLL
                 {
                     CodePinChiffre = eCodePin,
                     DateDemande = DateTime.Now,
-                    RandomValue = Tools.RandomString(10)
+                    RandomValue = ToolsNS.Tools.RandomString(10)
                 };
 
 

@@ -146,7 +146,7 @@ namespace ChromeQUAVITROConnector_DLL
 
                 string err = string.Empty;
 
-                File.WriteAllText(ApiHelper.ConfigCertinomis.CheminCompletFichierNumeroTel, Tools.Crypter(numtel, ref err));
+                File.WriteAllText(ApiHelper.ConfigCertinomis.CheminCompletFichierNumeroTel, ToolsNS.Tools.Crypter(numtel, ref err));
                 if (!string.IsNullOrEmpty(err))
                     throw new Exception("ERR_BACKUP " + err);
 

@@ -482,6 +482,75 @@ namespace ToolsNS
                 return "";
         }
 
+        /// <summary>
+        /// Entier lu dans la chaine, ou intDefaut si elle n'en est pas un.
+        /// </summary>
+        public static int TransformeCInt(string strValeur, int intDefaut)
+        {
+            int i;
+            if (int.TryParse(TransformeCStr(strValeur), out i))
+                return i;
+            return intDefaut;
+        }
+
+        /// <summary>
+        /// "true" (any case) and "1" give true; anything else gives false.
+        /// </summary>
+        public static bool TransformeCBool(string strValeur)
+        {
+            string str = TransformeCStr(strValeur).ToLower();
+            return str.Equals("true") || str.Equals("1");
+        }
+
+        /// <summary>
+        /// Chaine aléatoire de lettres et chiffres, tirée par le générateur cryptographique.
+        /// </summary>
+        public static string RandomString(int length)
+        {
+            const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            byte[] buffer = new byte[4];
+            StringBuilder sb = new StringBuilder(length);
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+            {
+                for (int i = 0; i < length; i++)
+                {
+                    rng.GetBytes(buffer);
+                    sb.Append(chars[(int)(BitConverter.ToUInt32(buffer, 0) % (uint)chars.Length)]);
+                }
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Protège une donnée enregistrée sur le poste (jsapi.txt, NT.nkx) pour l'utilisateur
+        /// courant; Decrypter la rend. On failure err is set and "" is returned.
+        /// </summary>
+        public static string Crypter(string strClair, ref string err)
+        {
+            try
+            {
+                return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(strClair), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception ex)
+            {
+                err = ex.Message;
+                return "";
+            }
+        }
+
+        public static string Decrypter(string strChiffre, ref string err)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(strChiffre), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception ex)
+            {
+                err = ex.Message;
+                return "";
+            }
+        }
+
         public static string SanitizeHtml(string HtmlIn)
         {
             string stringSanitized = null;

@@ -793,7 +793,8 @@ namespace ChromeQUAVITROConnector_DLL.Api
         public enum EnumTypeUsage
         {
             None,
-            CloudSignature
+            CloudSignature,
+            CSC = CloudSignature
         }
 
         /// <summary>
@@ -804,7 +805,8 @@ namespace ChromeQUAVITROConnector_DLL.Api
         {
             None,
             CertEurope=1,
-            Certinomis=2
+            Certinomis=2,
+            NONE = None
         }
 
         public class ConfigCertinomis
