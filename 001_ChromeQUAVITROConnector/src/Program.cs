@@ -1,3 +1,5 @@
+// EnumMode (the mode of a Cert, in the forms) is 003's DaldeRexResponse.EnumMode under its short name.
+global using EnumMode = ChromeQUAVITROConnector.DaldeRexResponse.EnumMode;
 using ChromeQUAVITROConnector.Forms;
 using ChromeQUAVITROConnector.Resources;
 using ChromeQUAVITROConnector_DLL;

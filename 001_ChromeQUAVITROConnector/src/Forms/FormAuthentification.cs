@@ -250,7 +250,7 @@ namespace ChromeQUAVITROConnector.Forms
 
 				switch (CertObject.Mode)
 				{
-					case ChromeQUAVITROConnector_DLL.Cert.EnumMode.CLOUD:
+					case EnumMode.CLOUD:
 
 						if (QUAVITROHelper.CloudSignatureData.IsCodePinRequis)
 						{
@@ -270,11 +270,11 @@ namespace ChromeQUAVITROConnector.Forms
 							QUAVITROHelper.CloudSignatureData.SAD = string.Empty;
 						}
 						break;
-					case ChromeQUAVITROConnector_DLL.Cert.EnumMode.CAPI:
+					case EnumMode.CAPI:
 						checkCodePinOk = true;
 						isCodePinLocked = false;
 						break;
-					case ChromeQUAVITROConnector_DLL.Cert.EnumMode.PKCS11:
+					case EnumMode.PKCS11:
 						// pour la fonction isCodePinCorrect le CK_USER_PIN est déja chargé en attibut car dlllibrary.login a déja été fait pour lister les slots etc...
 						if (PlatformHelper.RunningPlatform().Equals(Platform.Android))
 						{
