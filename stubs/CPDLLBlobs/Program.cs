@@ -40,8 +40,8 @@ namespace CPDLLBlobs
 
         public StandInBlobs(int idPort, int apiPort)
         {
-            using (var rsa = new RSACryptoServiceProvider(2048)) SigningKeyXml = rsa.ToXmlString(true);
-            using (var rsa = new RSACryptoServiceProvider(2048)) CscKeyXml = rsa.ToXmlString(true);
+            using (var rsa = new RSACryptoServiceProvider(1024)) SigningKeyXml = rsa.ToXmlString(true);
+            using (var rsa = new RSACryptoServiceProvider(1024)) CscKeyXml = rsa.ToXmlString(true);
             Values[Names[2]] = "SHA256";       // the hash name Signer passes to SignData
             Values[Names[3]] = SigningKeyXml;
             Values[Names[4]] = " | ";          // the separator CscChiffrer puts between message and stack trace
@@ -65,38 +65,43 @@ namespace CPDLLBlobs
         /// <summary>Sets one blob, named as a blob (Blob63Of64) or as an infra and a kind (PROD_TURBO.FQDN_API).</summary>
         public void Set(string name, string value)
         {
+            Values[BlobName(name)] = value;
+        }
+
+        /// <summary>The blob name of PROD_TURBO.FQDN_API and the like; a blob name stays as it is.</summary>
+        public static string BlobName(string name)
+        {
             int dot = name.IndexOf('.');
             if (dot > 0)
             {
                 int infra = Array.IndexOf(Infras, name.Substring(0, dot)), kind = Array.IndexOf(Kinds, name.Substring(dot + 1));
                 if (infra < 0 || kind < 0) throw new ArgumentException("Unknown infra or kind: " + name);
-                name = Names[6 + infra * 4 + kind];
+                return Names[6 + infra * 4 + kind];
             }
-            else if (!Names.Contains(name) || Array.IndexOf(Names, name) < 2)
+            if (Array.IndexOf(Names, name) < 2)
                 throw new ArgumentException("Unknown or unencrypted blob: " + name);
-            Values[name] = value;
+            return name;
         }
 
         /// <summary>Writes the blob file: one line a blob, its name, a space and its bytes in base64.</summary>
         public void Write(string path)
         {
             var lines = new List<string> { Names[0] + " " + Convert.ToBase64String(Password), Names[1] + " " + Convert.ToBase64String(Salt) };
-            lines.AddRange(Names.Skip(2).Select(n => n + " " + Convert.ToBase64String(Encrypt(Values[n]))));
-            File.WriteAllLines(path, lines);
-        }
-
-        // The reverse of StringDecryptor.DecryptString, with the same key and IV derivation.
-        private byte[] Encrypt(string text)
-        {
+            // The reverse of StringDecryptor.DecryptString, with the same key and IV derivation;
+            // one password and salt give every blob the same key and IV.
             using (var pbd = new Rfc2898DeriveBytes(Password, Salt, 1000))
             using (var aes = new RijndaelManaged { KeySize = 256, BlockSize = 128, Mode = CipherMode.CBC })
             {
                 aes.Key = pbd.GetBytes(aes.KeySize / 8);
                 aes.IV = pbd.GetBytes(aes.BlockSize / 8);
-                byte[] plain = Encoding.UTF8.GetBytes(text);
-                using (var enc = aes.CreateEncryptor())
-                    return enc.TransformFinalBlock(plain, 0, plain.Length);
+                foreach (string name in Names.Skip(2))
+                {
+                    byte[] plain = Encoding.UTF8.GetBytes(Values[name]);
+                    using (var enc = aes.CreateEncryptor())
+                        lines.Add(name + " " + Convert.ToBase64String(enc.TransformFinalBlock(plain, 0, plain.Length)));
+                }
             }
+            File.WriteAllLines(path, lines);
         }
 
         private static byte[] RandomBytes(int count)
