@@ -184,7 +184,7 @@ namespace EvdaRex.Classes
             {
                 iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(file);
                 iTextSharp.text.pdf.AcroFields fields = reader.AcroFields;
-                List<string> signatures = fields.GetSignatureNames();
+                IList<string> signatures = fields.GetSignatureNames();
                 if (signatures.Count == 0)
                 {
                     reader.Close();
@@ -357,7 +357,7 @@ namespace EvdaRex.Classes
                                         frmStatistics.txtStatus.Text += "פותח קובץ " + fileInfo.Name + "\r\n";
 
                                 if (settings.PrinterDocumentsType == 1)
-                                    Utils.PrintPDF(target, settings.PrinterName);
+                                    Utils.PrintPDF(fileName, settings.PrinterName);
                                 if (settings.ShowGUI)
                                     if (settings.StatisticsShowForm)
                                         frmStatistics.SetCurrentFile(numberOfFiles);
@@ -753,7 +753,7 @@ namespace EvdaRex.Classes
                             frmStatistics.txtStatus.Text += "פותח קובץ " + fileInfo.Name + "\r\n";
 
                     if (settings.PrinterDocumentsType == 1)
-                        Utils.PrintPDF(target, settings.PrinterName);
+                        Utils.PrintPDF(fileName, settings.PrinterName);
                     if (settings.ShowGUI)
                         if (settings.StatisticsShowForm)
                             frmStatistics.SetCurrentFile(numberOfFiles);
@@ -1634,9 +1634,8 @@ namespace EvdaRex.Classes
                     {
 
                         // The '\0' version and the true append flag make an incremental update, so
-                        // signatures already in the file stay valid. The temp file path keeps the
-                        // output in a file on disk instead of in memory.
-                        using (iTextSharp.text.pdf.PdfStamper stp = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, fout, '\0', Path.GetTempFileName(), true))
+                        // signatures already in the file stay valid.
+                        using (iTextSharp.text.pdf.PdfStamper stp = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, fout, '\0', null, true))
                         {
 
                             iTextSharp.text.pdf.PdfSignatureAppearance sap = stp.SignatureAppearance;
@@ -1646,13 +1645,13 @@ namespace EvdaRex.Classes
                             sap.SetVisibleSignature(new iTextSharp.text.Rectangle(100, 100, 250, 150), 1, null);
 
                             sap.SignatureGraphic = iTextSharp.text.Image.GetInstance(Logo);
-                            sap.SignatureRenderingMode = iTextSharp.text.pdf.PdfSignatureAppearance.RenderingMode.GRAPHIC;
+                            sap.Render = iTextSharp.text.pdf.PdfSignatureAppearance.SignatureRender.GraphicAndDescription;
 
                             // This second SetVisibleSignature call comes after the graphic is
                             // assigned and repeats the same rectangle, page 1, with no field name
                             // so a new field is created.
                             sap.SetVisibleSignature(new iTextSharp.text.Rectangle(100, 100, 250, 150), 1, null);
-                            iTextSharp.text.pdf.security.MakeSignature.SignDetached(sap, signature, chain, null, null, null, 0, iTextSharp.text.pdf.security.CryptoStandard.CADES);
+                            iTextSharp.text.pdf.security.MakeSignature.SignDetached(sap, signature, chain, null, null, null, 0, iTextSharp.text.pdf.security.CryptoStandard.Cades);
 
 
                         }
@@ -1685,7 +1684,7 @@ namespace EvdaRex.Classes
             ICollection<Org.BouncyCastle.X509.X509Certificate> chain = null;
             iTextSharp.text.pdf.security.IExternalSignature HSMSignature = new HSMRSASignature();
 
-            utimacoServerConnector.initHSMSig(HSMSignature);
+            utimacoServerConnector.initHSMSig((HSMRSASignature)HSMSignature);
 
             byte[] signingCert = ((HSMRSASignature)HSMSignature).getRawDataSigningCert();
             chain = CertUtils.BuildCertPath(signingCert, ((HSMRSASignature)HSMSignature).getRawDataAllCertificates());
@@ -1759,7 +1758,7 @@ namespace EvdaRex.Classes
             endPointY = startPointY + formHeight;
 
             iTextSharp.text.Rectangle rectangle = new iTextSharp.text.Rectangle(startPointX, startPointY, endPointX, endPointY);
-            iTextSharp.text.pdf.PdfStamper stp = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, fout, '\0', Path.GetTempFileName(), true);
+            iTextSharp.text.pdf.PdfStamper stp = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, fout, '\0', null, true);
             stp.SignatureAppearance.Image = image;
             stp.SignatureAppearance.Reason = Reason;
             stp.SignatureAppearance.Location = Contact;
@@ -1767,7 +1766,7 @@ namespace EvdaRex.Classes
             #endregion other
             try
             {
-                iTextSharp.text.pdf.security.MakeSignature.SignDetached(stp.SignatureAppearance, HSMSignature, chain, null, null, null, 0, iTextSharp.text.pdf.security.CryptoStandard.CADES);
+                iTextSharp.text.pdf.security.MakeSignature.SignDetached(stp.SignatureAppearance, HSMSignature, chain, null, null, null, 0, iTextSharp.text.pdf.security.CryptoStandard.Cades);
             }
             catch (Exception ee)
             {
