@@ -75,7 +75,7 @@ namespace S3Server
             string bucketFolder = Path.Combine(root, bucket);
             if (bucket.Length == 0 || bucket.Contains("..") || !Directory.Exists(bucketFolder))
             {
-                Error(response, 404, "NoSuchBucket", bucket);
+                Error(response, 404, "NoSuchBucket", "The specified bucket does not exist.");
                 return;
             }
             if (key.Length == 0)
@@ -113,7 +113,7 @@ namespace S3Server
                 case "HEAD":
                     if (isFolder ? !Directory.Exists(file) : !File.Exists(file))
                     {
-                        Error(response, 404, "NoSuchKey", key);
+                        Error(response, 404, "NoSuchKey", "The specified key does not exist.");
                         return;
                     }
                     byte[] content = isFolder ? new byte[0] : File.ReadAllBytes(file);

@@ -27,10 +27,10 @@ namespace EvdaRex.Classes
             // Path-style addresses (endpoint/bucket/key) work with Amazon and with any
             // S3-compatible server that the endpoint setting names.
             AmazonS3Config config = new AmazonS3Config();
-            config.ServiceURL = ConfigurationManager.AppSettings["Amazon.ServiceUrl"];
+            config.ServiceURL = ConfigurationManager.AppSettings["AmazonServiceUrl"];
             config.ForcePathStyle = true;
-            client = new AmazonS3Client(ConfigurationManager.AppSettings["Amazon.AccessKey"], ConfigurationManager.AppSettings["Amazon.SecretKey"], config);
-            bucketName = ConfigurationManager.AppSettings["Amazon.BucketName"];
+            client = new AmazonS3Client(ConfigurationManager.AppSettings["AmazonAccessKey"], ConfigurationManager.AppSettings["AmazonSecretKey"], config);
+            bucketName = ConfigurationManager.AppSettings["AmazonBucketName"];
         }
 
         /// <summary>
