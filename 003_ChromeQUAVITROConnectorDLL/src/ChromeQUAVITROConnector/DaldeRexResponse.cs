@@ -601,7 +601,7 @@ namespace ChromeQUAVITROConnector
                 switch (mode)
                 {
                     case EnumMode.CAPI:
-                        X509Store store = new X509Store(StoreLocation.CurrentUser);
+                        X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser); // "MY" by default, another folder than "My" in Mono's store
                         store.Open(OpenFlags.ReadOnly);
 
                         #region CONVERSION SERIALNUMBER
