@@ -41,7 +41,8 @@ namespace EvdaRex
             this.Controls.Add(txtCommands);
             this.Controls.Add(btnClose);
             this.AcceptButton = btnClose;
-            this.ClientSize = new System.Drawing.Size(640, 200);
+            this.ActiveControl = btnClose;
+            this.ClientSize = new System.Drawing.Size(760, 200);
             this.RightToLeft = RightToLeft.Yes;
             this.StartPosition = FormStartPosition.CenterParent;
             this.Text = "הרצה בפקודה חיצונית";
