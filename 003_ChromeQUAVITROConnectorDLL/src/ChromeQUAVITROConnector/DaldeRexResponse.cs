@@ -142,6 +142,12 @@ namespace ChromeQUAVITROConnector
             {
                 _SerialNumber = value;
 
+                // FIDO and CYBER (FormSignature) sign with no certificate: their serial is a marker, not looked up.
+                if (value == "SIGN_FIDO" || value == "SIGN_CYBER")
+                {
+                    return;
+                }
+
                 #region CONVERSION SERIALNUMBER
                 int i;
                 string sn2;
@@ -504,7 +510,7 @@ namespace ChromeQUAVITROConnector
                 _x509Certificate = QUAVITROHelper.X509Cert;
             }
 
-            if (string.IsNullOrEmpty(QUAVITROHelper.X509Cert)) // Hors QUAVITRO, on est pas passé par InitPolicyQUAVITRO
+            if (string.IsNullOrEmpty(_x509Certificate)) // Hors QUAVITRO, on est pas passé par InitPolicyQUAVITRO (FIDO et CYBER donnent le leur)
             {
                 throw new Exception(MessagesRetour.ERR_03_NO_CERTIFICATE_SELECTED);
             }
