@@ -62,11 +62,12 @@ namespace EvdaRex.Classes
         }
 
         /// <summary>
-        /// Writes the pages of first, then those of second, into target.
+        /// Writes the pages of first, then those of second, into target. Target is written only once
+        /// the merge has succeeded, so it may be one of the inputs.
         /// </summary>
         public static void MergeTwoPdfsToSingle(string first, string second, string target)
         {
-            using (FileStream stream = new FileStream(target, FileMode.Create))
+            using (MemoryStream stream = new MemoryStream())
             {
                 Document document = new Document();
                 PdfCopy copy = new PdfCopy(document, stream);
@@ -80,14 +81,28 @@ namespace EvdaRex.Classes
                     reader.Close();
                 }
                 document.Close();
+                File.WriteAllBytes(target, stream.ToArray());
             }
         }
 
         /// <summary>
         /// Stamps each logo on the source's pages (the first page alone unless RepeatOnEveryPage) and
-        /// writes the result to TargetFile. A logo larger than the page is scaled down to fit.
+        /// writes the result to TargetFile. A logo larger than the page is scaled down to fit. A file
+        /// that cannot be stamped, such as an encrypted one, is written to TargetFile unchanged.
         /// </summary>
         public static void InsertImageToPdf(LogoInsertSettings settings)
+        {
+            try
+            {
+                StampLogos(settings);
+            }
+            catch
+            {
+                File.Copy(settings.SourceFile, settings.TargetFile, true);
+            }
+        }
+
+        private static void StampLogos(LogoInsertSettings settings)
         {
             PdfReader reader = new PdfReader(settings.SourceFile);
             using (FileStream stream = new FileStream(settings.TargetFile, FileMode.Create))

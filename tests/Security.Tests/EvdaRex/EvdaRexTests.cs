@@ -66,12 +66,14 @@ namespace Security.Tests.EvdaRex
 
         public int RunEvdaRex(string args) => Run("mono", "\"" + Exe + "\" " + args);
 
-        public static void MakePdf(string path, string text)
+        public static void MakePdf(string path, string text, string userPassword = null)
         {
             var document = new Document();
             using (var stream = new FileStream(path, FileMode.Create))
             {
-                PdfWriter.GetInstance(document, stream);
+                PdfWriter writer = PdfWriter.GetInstance(document, stream);
+                if (userPassword != null)
+                    writer.SetEncryption(true, userPassword, "owner", 0);
                 document.Open();
                 document.Add(new Paragraph(text));
                 document.Close();
@@ -101,17 +103,27 @@ namespace Security.Tests.EvdaRex
             using (var run = new RunFolder())
             {
                 RunFolder.MakePdf(run.In("invoice.pdf"), "Invoice 17");
+                RunFolder.MakePdf(run.In("locked.pdf"), "Secret", "user");
+                RunFolder.MakePdf(run.At("terms.pdf"), "Terms");
+                System.Drawing.Image logo = new System.Drawing.Bitmap(20, 10);
+                logo.Save(run.At("logo.png"), System.Drawing.Imaging.ImageFormat.Png);
                 File.WriteAllText(run.In("notes.txt"), new string('x', 500));
                 File.WriteAllText(run.In("small.pdf"), "%PDF-1.4");
+                byte[] locked = File.ReadAllBytes(run.In("locked.pdf"));
 
-                Assert.Equal(0, run.RunEvdaRex("/silent:1 /FileMinSize:100 /MoveFileNoInRange:1"));
+                Assert.Equal(0, run.RunEvdaRex("/silent:1 /FileMinSize:100 /MoveFileNoInRange:1 /MergePDF1:" + run.At("terms.pdf") + " /AddLogos:1 /TopLogo:" + run.At("logo.png")));
 
                 Assert.Single(RunFolder.ValidSignatures(run.At("OUT/invoice.pdf")));
+                var reader = new PdfReader(run.At("OUT/invoice.pdf"));
+                Assert.Equal(2, reader.NumberOfPages);
+                Assert.NotNull(reader.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject));
+                reader.Close();
+                Assert.Equal(locked, File.ReadAllBytes(run.At("NotSigned/locked.pdf")));
                 Assert.True(File.Exists(run.At("NotSigned/notes.txt")));
                 Assert.True(File.Exists(run.At("NotSigned/small.pdf")));
                 Assert.Empty(Directory.GetFiles(run.At("IN")));
                 string[] log = File.ReadAllLines(Directory.GetFiles(run.At("Logs")).Single());
-                Assert.Equal(4, log.Length);
+                Assert.Equal(5, log.Length);
                 Assert.Contains(log, line => line.Contains("OUT/invoice.pdf"));
                 Console.WriteLine(string.Join("|", Directory.GetFileSystemEntries(run.Dir, "*", SearchOption.AllDirectories)));
             }
