@@ -30,8 +30,8 @@ namespace ChromeQUAVITROConnector
 
         /// <summary>
         /// The order is CAPI first, unless PKCS11 is forced or the platform is not Windows. PKCS11
-        /// follows, then the CA filter. The result is cached before filtering, and the filtered
-        /// list then replaces the cache, so the filter runs only once per load.
+        /// follows, then the cloud certificates, then the CA filter. The result is cached before
+        /// filtering, and the filtered list then replaces the cache, so the filter runs only once per load.
         /// </summary>
         public static List<Cert> GetAllCertificates(ref string err)
         {
@@ -257,7 +257,16 @@ namespace ChromeQUAVITROConnector
                     }
                 }
 
-
+                // The certificates of the signing service, as the sign-in (FormWebView2) or the
+                // session (ApiHelper.GetListeCertificats) gave them.
+                foreach (string rawData in QUAVITROHelper.CloudSignatureData.ListeCerts ?? new string[0])
+                {
+                    X509Certificate2 certCloud = new X509Certificate2(System.Convert.FromBase64String(rawData));
+                    Cert c = new Cert { RawData = rawData, Mode = EnumMode.CLOUD, NumeroSerie = certCloud.SerialNumber, ExpirationDate = certCloud.NotAfter,
+                        CommonName = Tools.GetCommonName(certCloud.SubjectName.Name), IssuerName = Tools.GetCommonName(certCloud.IssuerName.Name) };
+                    if (_lstAllCerts.Contains(c) == false)
+                        _lstAllCerts.Add(c);
+                }
 
             }
             catch (Exception ex)

@@ -569,6 +569,13 @@ namespace ChromeQUAVITROConnector
                     case EnumMode.PKCS11:
                         ListStrSignature_Util = PKCS11Helper.SignerPlusieursFichiers(ref err);
                         break;
+                    case EnumMode.CLOUD:
+                        // Each item as SignatureSimple takes it: already a hash, or hashed here.
+                        List<string> hashes = new List<string>();
+                        foreach (string data in QUAVITROHelper.DataToSign.Split(';'))
+                            hashes.Add(QUAVITROHelper.SignHash ? data : ToolsNS.Tools.Hash(Encoding.UTF8.GetBytes(data), ref err));
+                        ListStrSignature_Util = ChromeQUAVITROConnector_DLL.CSCHelper.SignerHashes(hashes.ToArray(), ref err);
+                        break;
                 }
 
             }
@@ -712,6 +719,11 @@ namespace ChromeQUAVITROConnector
                             throw new Exception(err);
                         }
 
+                        break;
+                    case EnumMode.CLOUD:
+                        strSigned = string.Join("", ChromeQUAVITROConnector_DLL.CSCHelper.SignerHashes(new[] { hashSignedInfo }, ref err));
+                        if (!string.IsNullOrEmpty(err))
+                            throw new Exception(err);
                         break;
                 }
 

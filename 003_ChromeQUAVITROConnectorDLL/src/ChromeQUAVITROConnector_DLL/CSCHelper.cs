@@ -26,8 +26,9 @@ namespace ChromeQUAVITROConnector_DLL
                 if (!string.IsNullOrEmpty(err))
                     throw new Exception(err);
                 
-                // The PIN leaves this method only in encrypted form.
-                var eCodePin = uc.CPHelper.CscChiffrer(CodePin, ref err);
+                // The PIN leaves this method only in encrypted form. CscChiffrer encrypts the bytes
+                // its base64 input holds: the PIN's UTF-8 bytes, as CscDechiffrer gives them back.
+                var eCodePin = uc.CPHelper.CscChiffrer(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(CodePin)), ref err);
                 if (!string.IsNullOrEmpty(err))
                     throw new Exception(err);
                 
@@ -59,6 +60,22 @@ namespace ChromeQUAVITROConnector_DLL
 
             }
             return ret;
+        }
+
+        /// <summary>
+        /// Signs hashes (base64) with the chosen cloud certificate: they are queued, then sent by
+        /// ProcessSignature with the session and the SAD of the PIN check. Returns the signatures
+        /// (base64) in the same order; err is set when the service gives none.
+        /// </summary>
+        public static System.Collections.Generic.List<string> SignerHashes(string[] Hashes, ref string err)
+        {
+            var data = quavitro.QUAVITROHelper.CloudSignatureData;
+            ApiHelper Helper = new ApiHelper(ApiHelper.EnumTypeUsage.CloudSignature, data.Csc);
+            Helper.AddSignatureToProcess(Hashes);
+            ProcessSignatureOutput ps = Helper.ProcessSignature(new string[0], data.SAD, data.IdJeton, quavitro.QUAVITROHelper.X509Cert, ref err);
+            if (ps.HashAndSignatures == null)
+                err = ps.ErreurFonctionnelle ?? ps.ErreurTechnique ?? "ERR_00_NO_SIGNATURE_FROM_API";
+            return ps.HashAndSignatures?.ConvertAll(h => h.Signature) ?? new System.Collections.Generic.List<string>();
         }
     }
 }

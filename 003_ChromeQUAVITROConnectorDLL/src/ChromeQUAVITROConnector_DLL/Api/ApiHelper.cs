@@ -326,8 +326,7 @@ namespace ChromeQUAVITROConnector_DLL.Api
             }
             catch (Exception exc)
             {
-                // This method leaves err untouched on failure; callers rely only on the false
-                // return.
+                err = exc.Message;
                 LogQuavitro.MyLog.Error("GetListeCertificats > Erreur > " + exc.Message + " " + exc.StackTrace);
             }
             return bContinue;
@@ -769,11 +768,11 @@ namespace ChromeQUAVITROConnector_DLL.Api
                 {
                     if (line.StartsWith("INFRA="))
                     {
-                        string infraStr = line.Replace("INFRA=", "");
-                        // An unparsable value keeps the default and leaves IsForcageInfraInConfig
-                        // false.
+                        string infraStr = line.Replace("INFRA=", "").Trim().ToUpper();
+                        // Read as Program reads it: NONE, like an unparsable value, keeps the infra
+                        // Program chose and leaves IsForcageInfraInConfig false.
                         CPHelper.EnumInfra infraTemp = 0;
-                        if (Enum.TryParse<CPHelper.EnumInfra>(infraStr, out infraTemp))
+                        if (Enum.TryParse<CPHelper.EnumInfra>(infraStr, out infraTemp) && infraTemp != CPHelper.EnumInfra.NONE)
                         {
                             this.IsForcageInfraInConfig = true;
                             infra = infraTemp;
