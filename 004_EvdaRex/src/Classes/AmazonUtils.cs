@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon.S3.Util;
@@ -27,10 +26,10 @@ namespace EvdaRex.Classes
             // Path-style addresses (endpoint/bucket/key) work with Amazon and with any
             // S3-compatible server that the endpoint setting names.
             AmazonS3Config config = new AmazonS3Config();
-            config.ServiceURL = ConfigurationManager.AppSettings["AmazonServiceUrl"];
+            config.ServiceURL = settings.AmazonServiceUrl;
             config.ForcePathStyle = true;
-            client = new AmazonS3Client(ConfigurationManager.AppSettings["AmazonAccessKey"], ConfigurationManager.AppSettings["AmazonSecretKey"], config);
-            bucketName = ConfigurationManager.AppSettings["AmazonBucketName"];
+            client = new AmazonS3Client(settings.AmazonAccessKey, settings.AmazonSecretKey, config);
+            bucketName = settings.AmazonBucketName;
         }
 
         /// <summary>

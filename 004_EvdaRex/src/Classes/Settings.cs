@@ -80,6 +80,10 @@ namespace EvdaRex.Classes
         public bool SecondSignature { get; set; }
         public string AmazonInFolder { get; set; } = string.Empty;
         public string AmazonOutFolder { get; set; } = string.Empty;
+        public string AmazonServiceUrl { get; set; } = string.Empty;
+        public string AmazonAccessKey { get; set; } = string.Empty;
+        public string AmazonSecretKey { get; set; } = string.Empty;
+        public string AmazonBucketName { get; set; } = string.Empty;
         public bool AmazonGetFileListFromWebService { get; set; }
         public string AmazonFileListWebServiceUrl { get; set; } = string.Empty;
         public string AmazonFileListWebServiceUrl2ndSignature { get; set; } = string.Empty;

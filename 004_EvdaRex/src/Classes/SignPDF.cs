@@ -1341,13 +1341,13 @@ namespace EvdaRex.Classes
         {
             try
             {
-                // The copy is built from fileName, which callers pass as the remote key, while the
-                // merged result goes to filePath, the downloaded temp file. Errors are swallowed
-                // just as in MergePDFFIles1.
-                string target = fileName + ".temp";
+                // The downloaded file at filePath is copied aside so the merge can read the old
+                // content from the copy while writing its result back to filePath. Errors are
+                // swallowed just as in MergePDFFIles1.
+                string target = filePath + ".temp";
 
                 File.Delete(target);
-                File.Copy(fileName, target);
+                File.Copy(filePath, target);
                 PDFUtils.MergeTwoPdfsToSingle(target, settings.MergePDF1, filePath);
                 File.Delete(target);
             }

@@ -23,7 +23,7 @@ namespace Security.Tests.EvdaRexMail
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "evdarex-mail-" + Guid.NewGuid().ToString("N"));
         public readonly Dictionary<string, string> Environment = new Dictionary<string, string>();
 
-        public RunFolder()
+        public RunFolder(bool installIxraLin = true)
         {
             Directory.CreateDirectory(Dir);
             Environment["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "registry");
@@ -31,7 +31,8 @@ namespace Security.Tests.EvdaRexMail
             Environment["OUTLOOK_OUTBOX"] = Path.Combine(Dir, "outbox");
             Environment["LD_LIBRARY_PATH"] = Bin;
             Environment["PATH"] = Bin + ":" + System.Environment.GetEnvironmentVariable("PATH");
-            Run("sh", RepoFile("stubs/IxraLin/install.sh"), Dir);
+            if (installIxraLin)
+                Run("sh", RepoFile("stubs/IxraLin/install.sh"), Dir);
         }
 
         public string In(params string[] names) => Path.Combine(new[] { Dir }.Concat(names).ToArray());
