@@ -905,7 +905,10 @@ namespace ChromeQUAVITROConnector.Forms
                 switch (cert.Mode)
                 {
                     case EnumMode.HSMLogiciel:
-                        codePinOk = true;
+                        // The PIN of the PIN page buys the SAD that the cloud signature needs.
+                        codePinOk = !QUAVITROHelper.CloudSignatureData.IsCodePinRequis || CSCHelper.IsCodePinCorrect(QUAVITROHelper.CodePin, cert, new[] { QUAVITROHelper.DataToSign }, ref error);
+                        if (!string.IsNullOrEmpty(error))
+                            throw new Exception(error);
                         isPinLocked = false;
                         break;
                     case EnumMode.Logiciel:

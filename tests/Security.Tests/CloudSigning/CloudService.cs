@@ -22,7 +22,8 @@ namespace Security.Tests.CloudSigning
 
         public CloudService()
         {
-            StandInBlobFile.Ensure();
+            // The tests' blob file, also beside the connector exe (the test assemblies may run from a shadow copy).
+            StandInBlobFile.Ensure().Write(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CPDLL.blobs"));
             Service = new StandInSigningService(Path.Combine(MonoStore.Dir, "csc-ca"), Pin);
             using (var p = Process.Start(new ProcessStartInfo("cert-sync", "--user " + Service.CaFile) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
@@ -44,6 +45,6 @@ namespace Security.Tests.CloudSigning
         public void Dispose() => Service.Dispose();
     }
 
-    [CollectionDefinition("CloudSigning")]
+    [CollectionDefinition("CloudSigning", DisableParallelization = true)]
     public class CloudSigningCollection : ICollectionFixture<CloudService> { }
 }
