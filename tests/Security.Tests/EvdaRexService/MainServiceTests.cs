@@ -32,16 +32,10 @@ namespace Security.Tests.EvdaRexService
                 + "<add key=\"sleepInterval\" value=\"" + sleepInterval + "\" /><add key=\"evdaRex\" value=\"" + evdaRex + "\" />"
                 + "</appSettings></configuration>");
             var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config };
+            // The domain is not unloaded: under Mono, unloading it can bring the test host down.
             AppDomain domain = AppDomain.CreateDomain("EvdaRex_Service", null, setup);
-            try
-            {
-                var driver = (ServiceDriver)domain.CreateInstanceAndUnwrap(typeof(ServiceDriver).Assembly.FullName, typeof(ServiceDriver).FullName);
-                return driver.StartAndStop(runMs, out threadStarted);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            var driver = (ServiceDriver)domain.CreateInstanceAndUnwrap(typeof(ServiceDriver).Assembly.FullName, typeof(ServiceDriver).FullName);
+            return driver.StartAndStop(runMs, out threadStarted);
         }
 
         public string[] StartAndStop(int runMs, out bool threadStarted)
