@@ -88,15 +88,15 @@ namespace Security.Tests.CloudSigning
             {
                 ConnectorDialogTests.Show(form,
                     () => ConnectorDialogTests.Click(form, "btnSigner"),
-                    () => Pin(form, "PKCS11_txtCodePin", "PKCS11_btnOK", "000000"),
+                    () => ConnectorDialogTests.Pin(form, "PKCS11_txtCodePin", "PKCS11_btnOK", "000000"),
                     () => ConnectorDialogTests.Ctl(form, "PKCS11_lblProgression").Text == "Code PIN incorrect"
                         && ConnectorDialogTests.Ctl(form, "PKCS11_txtCodePin").Enabled && QUAVITROHelper.CloudSignatureData.SAD == "",
-                    () => Pin(form, "PKCS11_txtCodePin", "PKCS11_btnOK", CloudService.Pin));
+                    () => ConnectorDialogTests.Pin(form, "PKCS11_txtCodePin", "PKCS11_btnOK", CloudService.Pin));
 
                 Assert.Equal(DialogResult.OK, form.DialogResult);
             }
             Assert.NotEqual("", QUAVITROHelper.CloudSignatureData.SAD);
-            AssertSigned(QUAVITROHelper.SigValue);
+            ConnectorDialogTests.AssertSigned(QUAVITROHelper.SigValue, cert);
         }
 
         [Fact]
@@ -111,11 +111,11 @@ namespace Security.Tests.CloudSigning
             {
                 var grid = (DataGridView)ConnectorDialogTests.Ctl(form, "dataGridView1");
                 ConnectorDialogTests.Show(form,
-                    () => PickRow(grid, cloud.Service.UserCertificate),
-                    () => Pin(form, "txtCodePin", "sbCodePin", CloudService.Pin));
+                    () => ConnectorDialogTests.PickRow(grid, cloud.Service.UserCertificate),
+                    () => ConnectorDialogTests.Pin(form, "txtCodePin", "sbCodePin", CloudService.Pin));
 
                 Assert.Equal(DialogResult.OK, form.DialogResult);
-                AssertSigned(Encoding.UTF8.GetString(Convert.FromBase64String((string)form.Tag)));
+                ConnectorDialogTests.AssertSigned(Encoding.UTF8.GetString(Convert.FromBase64String((string)form.Tag)), cert);
             }
         }
 
@@ -126,40 +126,6 @@ namespace Security.Tests.CloudSigning
             QUAVITROHelper.CloudSignatureData.Csc = ApiHelper.EnumCSCConstructeur.None;
             var ex = Assert.ThrowsAny<Exception>(() => new FormWebView2().Dispose());
             Assert.Contains("ERR_CONSTRUCTEUR_INCONNU", ex.Message);
-        }
-
-        private static bool Pin(Form form, string textBox, string button, string pin)
-        {
-            Control box = ConnectorDialogTests.Ctl(form, textBox);
-            if (!box.Visible || !box.Enabled) return false;
-            box.Text = pin;
-            return ConnectorDialogTests.Click(form, button);
-        }
-
-        private static bool PickRow(DataGridView grid, string certB64)
-        {
-            DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => (string)r.Cells["x509Certificat"].Value == certB64);
-            if (row == null) return false;
-            typeof(DataGridView).GetMethod("OnCellClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(grid, new object[] { new DataGridViewCellEventArgs(1, row.Index) });
-            return true;
-        }
-
-        // The SignatureValue verifies over the canonical SignedInfo with the cloud certificate's key.
-        private void AssertSigned(string xml)
-        {
-            Assert.False(string.IsNullOrEmpty(xml));
-            var doc = new XmlDocument { PreserveWhitespace = true };
-            doc.LoadXml(xml);
-            var ns = new XmlNamespaceManager(doc.NameTable);
-            ns.AddNamespace("ds", SignedXml.XmlDsigNamespaceUrl);
-            var signedInfo = new XmlDocument { PreserveWhitespace = true };
-            signedInfo.LoadXml(doc.SelectSingleNode("//ds:SignedInfo", ns).OuterXml);
-            var c14n = new XmlDsigC14NTransform();
-            c14n.LoadInput(signedInfo);
-            byte[] canonical = ((MemoryStream)c14n.GetOutput(typeof(Stream))).ToArray();
-            byte[] signature = Convert.FromBase64String(doc.SelectSingleNode("//ds:SignatureValue", ns).InnerText);
-            Assert.True(((RSA)cert.PublicKey.Key).VerifyData(canonical, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
         }
     }
 }

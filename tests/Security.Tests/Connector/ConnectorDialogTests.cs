@@ -193,7 +193,7 @@ namespace Security.Tests.Connector
             return true;
         }
 
-        private static bool Pin(Form form, string textBox, string button, string pin)
+        internal static bool Pin(Form form, string textBox, string button, string pin)
         {
             Control box = Ctl(form, textBox);
             if (!box.Visible || !box.Enabled) return false;
@@ -201,7 +201,7 @@ namespace Security.Tests.Connector
             return Click(form, button);
         }
 
-        private static bool PickRow(DataGridView grid, string certB64)
+        internal static bool PickRow(DataGridView grid, string certB64)
         {
             DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => (string)r.Cells["x509Certificat"].Value == certB64);
             if (row == null) return false;
@@ -211,7 +211,7 @@ namespace Security.Tests.Connector
         }
 
         // The SignatureValue of the response verifies over its canonical SignedInfo with the certificate's key.
-        private static void AssertSigned(string xml, X509Certificate2 cert)
+        internal static void AssertSigned(string xml, X509Certificate2 cert)
         {
             Assert.False(string.IsNullOrEmpty(xml));
             var doc = new XmlDocument { PreserveWhitespace = true };
