@@ -164,7 +164,7 @@ namespace Security.Tests.Connector
 
         /// <summary>
         /// Shows the form as Program does and runs each step on a timer tick until it returns true.
-        /// The form closes itself; after 30 s it is closed and the test fails.
+        /// The form closes itself; after 30 s it and any form it opened are closed and the test fails.
         /// </summary>
         internal static void Show(Form form, params Func<bool>[] steps)
         {
@@ -175,7 +175,12 @@ namespace Security.Tests.Connector
                 timer.Tick += (s, e) =>
                 {
                     if (step < steps.Length && steps[step]()) step++;
-                    else if (DateTime.Now > deadline) { timer.Stop(); form.Tag = "TIMEOUT at step " + step; form.Close(); }
+                    else if (DateTime.Now > deadline)
+                    {
+                        // A message box left open by a step would keep the dialog's loop running.
+                        timer.Stop(); form.Tag = "TIMEOUT at step " + step;
+                        foreach (Form open in Application.OpenForms.Cast<Form>().Reverse().ToList()) open.Close();
+                    }
                 };
                 form.Load += delegate (object sender, EventArgs e) { (sender as Form).Visible = true; timer.Start(); };
                 form.ShowDialog();
