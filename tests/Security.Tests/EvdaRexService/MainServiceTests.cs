@@ -23,6 +23,7 @@ namespace Security.Tests.EvdaRexService
             public void RunOnStart() => OnStart(new string[0]);
             public void RunOnStop() => OnStop();
             public bool HasThread => thread != null;
+            public void WaitForThread() => thread?.Join(5000);
         }
 
         public static string[] Run(string evdaRex, int sleepInterval, int runMs, out bool threadStarted)
@@ -50,6 +51,7 @@ namespace Security.Tests.EvdaRexService
             Thread.Sleep(runMs);
             threadStarted = service.HasThread;
             service.RunOnStop();
+            service.WaitForThread(); // the aborted thread still logs: let it end before the logs are read
             return memory.Logs.ToArray();
         }
     }
