@@ -261,7 +261,7 @@ namespace ChromeQUAVITROConnector.Forms
 							// check du code pin
 							if (!checkCodePinOk)
 							{
-								throw new Exception("Code PIN saisi incorrect, veuillez réessayer");
+								throw new Exception(MessagesRetour.ERR_07_CODE_PIN_INCORRECT);
 							}
 						}
 						else

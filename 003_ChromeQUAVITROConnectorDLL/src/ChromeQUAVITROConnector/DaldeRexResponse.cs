@@ -573,7 +573,7 @@ namespace ChromeQUAVITROConnector
                         // Each item as SignatureSimple takes it: already a hash, or hashed here.
                         List<string> hashes = new List<string>();
                         foreach (string data in QUAVITROHelper.DataToSign.Split(';'))
-                            hashes.Add(QUAVITROHelper.SignHash ? data : ToolsNS.Tools.Hash(Encoding.UTF8.GetBytes(data), ref err));
+                            hashes.Add(ToolsNS.Tools.IsHashValue(data) ? data : ToolsNS.Tools.Hash(Encoding.UTF8.GetBytes(data), ref err));
                         ListStrSignature_Util = ChromeQUAVITROConnector_DLL.CSCHelper.SignerHashes(hashes.ToArray(), ref err);
                         break;
                 }

@@ -38,7 +38,7 @@ namespace Security.Tests.CloudSigning
             QUAVITROHelper.ListeDLL = "";
             QUAVITROHelper.X509Cert = cloud.Service.UserCertificate;
             QUAVITROHelper.DataToSign = "Donnee utile";
-            QUAVITROHelper.SignHash = false;
+            QUAVITROHelper.SignHash = true; // as Program sets it for every Signer message
             QUAVITROHelper.DataHtmlB64 = Convert.ToBase64String(Encoding.UTF8.GetBytes("<p>Virement de 2,00 EUR</p>"));
             QUAVITROHelper.HashAlgorithm = "";
             QUAVITROHelper.ModeAuth = "";
@@ -100,7 +100,7 @@ namespace Security.Tests.CloudSigning
         }
 
         [Fact]
-        public void AuthentifierUtilisateur_WithCsc_GivesTheResponseSignedByTheService()
+        public void AuthentifierUtilisateur_WithCsc_AsksAgainAfterAWrongPin_ThenGivesTheResponseSignedByTheService()
         {
             // Program's AuthentifierUtilisateur: the sign-in first, then the challenge base64-encoded.
             using (var signIn = new FormWebView2())
@@ -112,6 +112,8 @@ namespace Security.Tests.CloudSigning
                 var grid = (DataGridView)ConnectorDialogTests.Ctl(form, "dataGridView1");
                 ConnectorDialogTests.Show(form,
                     () => ConnectorDialogTests.PickRow(grid, cloud.Service.UserCertificate),
+                    () => ConnectorDialogTests.Pin(form, "txtCodePin", "sbCodePin", "000000"),
+                    () => ConnectorDialogTests.Ctl(form, "lblProgression").Text == "Code PIN erroné, merci de le saisir à nouveau",
                     () => ConnectorDialogTests.Pin(form, "txtCodePin", "sbCodePin", CloudService.Pin));
 
                 Assert.Equal(DialogResult.OK, form.DialogResult);
