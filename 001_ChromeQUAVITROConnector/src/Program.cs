@@ -908,7 +908,7 @@ namespace ChromeQUAVITROConnector
                             }
                             if (string.IsNullOrEmpty(QUAVITROHelper.DataHtmlB64))
                             {
-                                Console.WriteLine(MessagesRetour.ERR_10_HTML_ABSENT);
+                                OpenStandardStreamOut(MessagesRetour.ERR_10_HTML_ABSENT);
                             }
                             else
                             {
@@ -916,7 +916,7 @@ namespace ChromeQUAVITROConnector
                                 {
                                     FormSignature.Load += delegate (object sender, EventArgs e) { (sender as FormSignature).Visible = true; };
                                     FormSignature.ShowDialog();
-                                    Console.WriteLine(FormSignature.Tag.ToString());
+                                    OpenStandardStreamOut(FormSignature.Tag.ToString());
                                     QuitterApplication();
                                 }
                             }

@@ -56,6 +56,7 @@ namespace Security.Tests.Connector
         [InlineData("{'action':'GetCodePin','codePin':'4321'}", "4321")]
         [InlineData("{'action':'GetCertificat'}", "ERR_03_NO_CERTIFICATE_SELECTED")]
         [InlineData("{'action':'Inconnue'}", "ERR_02_ACTION_UNKOWN")]
+        [InlineData("{'action':'SignWithoutPopup','dataToSign':'x','codePin':'1234'}", "ERR_10_HTML_ABSENT")]
         public void Action_AnswersFromItsFieldOrConfig(string message, string expected)
         {
             Assert.Equal(expected, Call(message));
@@ -128,8 +129,9 @@ namespace Security.Tests.Connector
                 stdin.Write(json, 0, json.Length);
                 stdin.Flush();
                 Stream stdout = p.StandardOutput.BaseStream;
-                byte[] reply = new byte[BitConverter.ToInt32(Read(stdout, 4), 0)];
-                reply = Read(stdout, reply.Length);
+                int length = BitConverter.ToInt32(Read(stdout, 4), 0);
+                Assert.InRange(length, 1, 1 << 20); // an unframed reply reads as a wild length
+                byte[] reply = Read(stdout, length);
                 Assert.True(p.WaitForExit(30000));
                 xml = Encoding.UTF8.GetString(Convert.FromBase64String((string)JObject.Parse(Encoding.UTF8.GetString(reply))["text"]));
             }
