@@ -53,12 +53,12 @@ namespace EvdaRex.Classes
         }
 
         /// <summary>
-        /// The text of every page, pages separated by a line break.
+        /// The words of every page separated by spaces, pages separated by a line break.
         /// </summary>
         public static string ReadPdfFile(string file)
         {
             using (UglyToad.PdfPig.PdfDocument document = UglyToad.PdfPig.PdfDocument.Open(file))
-                return string.Join("\r\n", document.GetPages().Select(page => page.Text));
+                return string.Join("\r\n", document.GetPages().Select(page => string.Join(" ", page.GetWords().Select(word => word.Text))));
         }
 
         /// <summary>

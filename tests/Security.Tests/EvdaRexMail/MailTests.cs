@@ -31,7 +31,8 @@ namespace Security.Tests.EvdaRexMail
 
     public class MailTests : IClassFixture<MailFixture>
     {
-        private const string Text = "Invoice for alice@example.com bob@example.org carol@ignored.example dave@example.net";
+        // dave's address ends a line: the next line's first word must not run into it.
+        private const string Text = "Invoice for alice@example.com bob@example.org carol@ignored.example dave@example.net\nsigned";
         private readonly RunFolder run;
         private readonly int port;
 
