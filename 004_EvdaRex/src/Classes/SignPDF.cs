@@ -1175,7 +1175,7 @@ namespace EvdaRex.Classes
                     // the files not yet processed are left in the IN folder.
                     tempFile = CombineInsideFolder(Path.GetTempPath(), file);
 
-                    amazonUtils.DownloadFile("IN", file, tempFile);
+                    amazonUtils.DownloadFile(settings.AmazonInFolder, file, tempFile);
                     fi = new FileInfo(tempFile);
 
                     isFileSigned = ValidatePdfSigned(tempFile);
@@ -1306,7 +1306,7 @@ namespace EvdaRex.Classes
                         connectToSignServerResult = true;
 
                     tempFile = CombineInsideFolder(Path.GetTempPath(), file);
-                    amazonUtils.DownloadFile("IN", file, tempFile);
+                    amazonUtils.DownloadFile(settings.AmazonInFolder, file, tempFile);
                     fi = new FileInfo(tempFile);
                     // The comparison is case sensitive, so ".PDF" is rejected. Returning here
                     // stops the whole batch, leaves later files in IN and keeps the downloaded
@@ -1447,15 +1447,14 @@ namespace EvdaRex.Classes
 
         }
 
-        /// <summary>
-        /// In the Outlook branch no message is built or sent; only the counter is increased.
-        /// </summary>
         private static void SendMail(Settings settings, frmStatistics frmStatistics, string source, string email)
         {
             if (!IsEmailInIgnoreList(settings, email))
             {
                 if (bool.Parse(settings.UseOutlook))
                 {
+                    OutlookMessage om = new OutlookMessage(settings, email, source);
+                    om.Send();
                     if (settings.ShowGUI)
                         if (settings.StatisticsShowForm)
                             frmStatistics.AddSent();

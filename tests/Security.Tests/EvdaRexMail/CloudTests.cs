@@ -45,7 +45,13 @@ namespace Security.Tests.EvdaRexMail
         public string Sign(bool fromWebService)
         {
             Settings settings = Settings.LoadSettings();
-            return fromWebService ? SignPDF.SignFilesUsingAmazonWithWebServiceFileList(settings) : SignPDF.SignFilesUsingAmazon(settings);
+            // A failed job shows its message box even without GUI: closed after a minute, the job's result is checked.
+            using (var timer = new System.Windows.Forms.Timer { Interval = 60000 })
+            {
+                timer.Tick += (s, e) => { foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList()) form.Close(); };
+                timer.Start();
+                return fromWebService ? SignPDF.SignFilesUsingAmazonWithWebServiceFileList(settings) : SignPDF.SignFilesUsingAmazon(settings);
+            }
         }
     }
 
@@ -81,22 +87,28 @@ namespace Security.Tests.EvdaRexMail
         }
 
         [Fact]
-        public void SignFilesUsingAmazon_SignsTheInFolderIntoTheOutFolder_MergedWithMergePDF1()
+        public void SignFilesUsingAmazon_SignsTheInFolderIntoTheOutFolder_MergedWithMergePDF1_AndHandsTheMailToOutlook()
         {
-            RunFolder.WritePdf(Path.Combine(bucket, "IN", "a.pdf"), "A");
-            RunFolder.WritePdf(Path.Combine(bucket, "IN", "b.pdf"), "B");
+            RunFolder.WritePdf(Path.Combine(bucket, "incoming", "a.pdf"), "A for erin@example.com");
+            RunFolder.WritePdf(Path.Combine(bucket, "incoming", "b.pdf"), "B");
             string merge = run.In("merge.pdf");
             RunFolder.WritePdf(merge, "Terms");
+            // Outlook in this process: the stand-in's outbox, and OUTLOOK.EXE on the PATH (libole32.so: SoftHsm.runsettings).
+            foreach (string name in new[] { "OUTLOOK_OUTBOX", "PATH" })
+                Environment.SetEnvironmentVariable(name, run.Environment[name]);
 
-            Assert.Equal(string.Empty, CloudJob.Run(Config("MergePDF1", merge), false));
+            Assert.Equal(string.Empty, CloudJob.Run(Config("MergePDF1", merge, "AmazonInFolder", "incoming",
+                "SendSignedDocuments", "true", "SendToAllEmails", "true", "UseOutlook", "true"), false));
 
-            Assert.Empty(Directory.GetFiles(Path.Combine(bucket, "IN")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(bucket, "incoming")));
             foreach (string name in new[] { "a.pdf", "b.pdf" })
             {
                 string signed = Path.Combine(bucket, "OUT", name);
                 Assert.True(RunFolder.IsSigned(signed));
                 Assert.Equal(2, RunFolder.PageCount(signed));
             }
+            StoredMail mail = new StoredMail(Assert.Single(Directory.GetFiles(run.In("outbox"))));
+            Assert.Equal(new[] { "erin@example.com" }, mail.Header("To"));
         }
 
         [Fact]
