@@ -109,7 +109,7 @@ namespace EvdaRex
                     }
                     Application.EnableVisualStyles();
                     Application.SetCompatibleTextRenderingDefault(false);
-                    Application.Run(new frmMain(IsValidLicence));
+                    Application.Run(new frmMain(!IsValidLicence));
                 
             }
             catch (Exception ex)

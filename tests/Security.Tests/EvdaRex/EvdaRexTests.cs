@@ -253,19 +253,28 @@ namespace Security.Tests.EvdaRex
         private static void Click(string window) => Process.Start("xdotool", "mousemove --window " + window + " 10 10 click 1").WaitForExit();
 
         [Fact]
-        public void SignButton_SignsTheInputFolderWithTheStatisticsForm()
+        public void SignButton_WithinTheTrial_RefusesMoreThanThreeFiles_ThenSignsWithTheStatisticsForm()
         {
             using (var run = new RunFolder())
             {
-                RunFolder.MakePdf(run.In("a.pdf"), "A");
+                foreach (string name in new[] { "a", "b", "c", "d" })
+                    RunFolder.MakePdf(run.In(name + ".pdf"), name);
                 Process program = run.Start("mono", "\"" + RunFolder.Exe + "\"");
                 try
                 {
-                    Click(WaitWindow("חתימה מרובת מסמכי PDF", program, run));
-                    WaitWindow("מעקב אחר חתימת קבצים ושליחתם במייל", program, run);
+                    string sign = WaitWindow("חתימה מרובת מסמכי PDF", program, run);
+                    Click(sign);
+                    WaitWindow("ZENVIREN Printer B", program, run);
                     Click(WaitWindow("OK", program, run));
+                    for (int i = 0; i < 60 && Windows().ContainsKey("ZENVIREN Printer B"); i++) Thread.Sleep(500);
+                    Assert.Empty(Directory.GetFiles(run.At("OUT")));
 
-                    Assert.Single(RunFolder.ValidSignatures(run.At("OUT/a.pdf")));
+                    File.Delete(run.In("d.pdf"));
+                    Click(sign);
+                    WaitWindow("מעקב אחר חתימת קבצים ושליחתם במייל", program, run);
+                    WaitWindow("EvdaRex", program, run); // the licence message, after the first file
+
+                    Assert.Single(RunFolder.ValidSignatures(Directory.GetFiles(run.At("OUT")).Single()));
                 }
                 finally
                 {
