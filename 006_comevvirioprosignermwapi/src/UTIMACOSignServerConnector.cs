@@ -57,6 +57,8 @@ namespace com.evvirio.prosigner.mw.api
                 throw new InvalidStateException("Invalid State - Try to login on !HSM_READY");
             }
 
+            // A signer made in an earlier login holds that login's session and key.
+            RSASig = null;
             if (openSlot(userName) == 0)
             {
                 try
@@ -170,7 +172,7 @@ namespace com.evvirio.prosigner.mw.api
 
         public override IExternalSignature getRSASignature()
         {
-            // Created once per connector and then reused. It needs a logged-in session, because
+            // Created once per login and then reused. It needs a logged-in session, because
             // the constructor searches for the private key.
             if (RSASig == null)
             {

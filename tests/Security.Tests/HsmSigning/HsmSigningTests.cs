@@ -83,6 +83,10 @@ namespace Security.Tests.HsmSigning
         {
             var connector = new UTIMACOSignServerConnector();
             connector.init();
+            // A signer made in an earlier login, on a token that has a certificate, is not reused.
+            connector.login(SoftHsm.TokenLabel, SoftHsm.UserPin);
+            Assert.NotNull(connector.getRSASignature());
+            connector.logout();
             connector.login(SoftHsm.EmptyTokenLabel, SoftHsm.UserPin);
             try
             {
