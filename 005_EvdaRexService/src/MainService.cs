@@ -141,6 +141,8 @@ namespace EvdaRex_Service
             process.StartInfo.UseShellExecute = false;
 
             process.Start();
+            // The redirected output is read (and dropped) so the program never blocks writing it.
+            process.BeginOutputReadLine();
             if (waitForExit)
                 process.WaitForExit();
             return true;

@@ -64,7 +64,8 @@ namespace Security.Tests.EvdaRexService
             string dir = Path.Combine(Path.GetTempPath(), "evdarex-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string program = Path.Combine(dir, "EvdaRex.sh"), runs = Path.Combine(dir, "runs.txt");
-            File.WriteAllText(program, "#!/bin/sh\necho \"$*\" >> '" + runs + "'\n");
+            // Each run also writes more output than a pipe holds.
+            File.WriteAllText(program, "#!/bin/sh\necho \"$*\" >> '" + runs + "'\nseq 1 20000\n");
             Process.Start("chmod", "+x " + program).WaitForExit();
 
             string[] logs = ServiceDriver.Run(program, 1, 2500, out bool threadStarted);
