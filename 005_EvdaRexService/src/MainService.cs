@@ -144,7 +144,10 @@ namespace EvdaRex_Service
             // The redirected output is read (and dropped) so the program never blocks writing it.
             process.BeginOutputReadLine();
             if (waitForExit)
+            {
                 process.WaitForExit();
+                process.Dispose();
+            }
             return true;
         }
 
