@@ -28,11 +28,6 @@ namespace EvdaRex_Service
         {
             try
             {
-                // OnStart blocks for 10 seconds here before reading any setting, so the service
-                // stays in start pending for that time.
-                Thread.Sleep(10000);
-                
-
                 Logger.Log(Logger.LOG_LEVEL.Info, "Starting Service EvdaRex", Logger.LOGGER_NAME.Service);
                 Logger.Log(Logger.LOG_LEVEL.Info, "Loading Configurations Started", Logger.LOGGER_NAME.Service);
 
@@ -40,6 +35,9 @@ namespace EvdaRex_Service
                 // missing or non-numeric value throws here, the catch below logs it, and no thread
                 // is started.
                 startInterval = int.Parse(ConfigurationManager.AppSettings["startInterval"]) * 1000;
+                // OnStart blocks for startInterval here before reading the other settings, so the
+                // service stays in start pending for that time.
+                Thread.Sleep(startInterval);
                 sleepInterval = int.Parse(ConfigurationManager.AppSettings["sleepInterval"]) * 1000;
                 evdaRex = ConfigurationManager.AppSettings["evdaRex"];
                 // The program path must be set and the file must exist before the background

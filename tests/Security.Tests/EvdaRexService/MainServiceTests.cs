@@ -14,7 +14,7 @@ namespace Security.Tests.EvdaRexService
     /// <summary>
     /// Drives MainService as mono-service does (OnStart, then OnStop) in an AppDomain of its own,
     /// whose configuration file holds the appSettings of the test, and collects what it logs
-    /// under the logger Service. OnStart waits 10 s before it reads them.
+    /// under the logger Service. OnStart waits startInterval (1 s here) before it reads the rest.
     /// </summary>
     public class ServiceDriver : MarshalByRefObject
     {
