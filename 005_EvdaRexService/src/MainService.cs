@@ -59,9 +59,10 @@ namespace EvdaRex_Service
               
             }
             catch (Exception ex) {
-                // A startup failure is only logged, so the service still reports as started with
-                // no thread running.
+                // A startup failure is logged and thrown on, so the service host reports that the
+                // service failed to start.
                 Logger.Log(Logger.LOG_LEVEL.Warn, "Failed Starting Service EvdaRex,  See Exception:" + ex.Message, Logger.LOGGER_NAME.Service);
+                throw;
             }
         }
 

@@ -47,7 +47,8 @@ namespace Security.Tests.EvdaRexService
             LogManager.Configuration = logging;
 
             var service = new Service();
-            service.RunOnStart();
+            try { service.RunOnStart(); }
+            catch (Exception) { } // a failed start is thrown on to the service host; the tests read its log
             Thread.Sleep(runMs);
             threadStarted = service.HasThread;
             service.RunOnStop();
