@@ -3,8 +3,8 @@ using System;
 namespace com.evvirio.prosigner.mw.api
 {
     /// <summary>
-    /// Thrown by the SLGRSASignature constructor when none of the three certificate labels yields a
-    /// certificate.
+    /// Thrown by the SLGRSASignature constructor and HSMRSASignature.init when none of the three
+    /// certificate labels yields a certificate.
     /// </summary>
     public class CertificateNotFoundException : Exception
     {

@@ -144,6 +144,10 @@ namespace com.evvirio.prosigner.mw.api
 
         // Get signing cert
         X509Certificate cert =  getSigningCert();
+        if (cert == null)
+        {
+            throw new CertificateNotFoundException();
+        }
 
         // Build object attributes
         List<ObjectAttribute> objectAttributes = new List<ObjectAttribute>();
