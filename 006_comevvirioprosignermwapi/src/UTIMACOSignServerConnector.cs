@@ -153,7 +153,7 @@ namespace com.evvirio.prosigner.mw.api
                     }
                     catch
                     {
-                        LoggerAccess.getLogger().log("Unable to open session for: " + slotLabel);
+                        LoggerAccess.getLogger().log("Unable to open session for: " + tokenLabel);
                         slot = null; // RESET SLOT
                         return 1;
                     }
