@@ -101,6 +101,13 @@ namespace com.evvirio.prosigner.mw.api
         private int openSlot(String userName)
         {
             LoggerAccess.getLogger().log("@openSlot");
+            // A session left by an earlier login is closed before a new one replaces it. One that
+            // dispose has already closed cannot be closed again, and is only dropped.
+            try
+            {
+                if (session != null) session.CloseSession();
+            }
+            catch { }
             // true lists only slots that currently hold a token.
             List<Slot> slots = pkcs11Instance.GetSlotList(true);
             List<Slot>.Enumerator slotsEnumerator = slots.GetEnumerator();
