@@ -148,8 +148,10 @@ namespace EvdaRex
             if (!FormUtils.ShowQuestionBox("האם להפעיל תוכנת השתלטות מרחוק", "עזרה מרחוק", MessageBoxIcon.Question, true))
                 return;
 
-            string tempFilePath = string.Format(@"{0}\{1}", System.IO.Path.GetTempPath(), "AA_v3.5.exe");
-            string currUrl = "http://download.vendor-site.example/files/ZenvirenInstallerV3/AD.exe";
+            // A name of its own for each download, fetched over HTTPS: a file already in the temp
+            // folder is never the one run.
+            string tempFilePath = string.Format(@"{0}\{1}_{2}", System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName(), "AA_v3.5.exe");
+            string currUrl = "https://download.vendor-site.example/files/ZenvirenInstallerV3/AD.exe";
             if (!System.IO.File.Exists(tempFilePath))
             {
                 System.Net.WebClient wc = new WebClient();
