@@ -149,10 +149,13 @@ namespace EvdaRex.Classes
                     Services.StopService("CertPropSvc", 0);
                     Services.StartService("CertPropSvc", 0);
 
-                    // This loop has no limit: if the service never reaches Running, the call never
-                    // returns. Each pass waits 4 s and asks for a start again.
+                    // Each pass waits 4 s and asks for a start again. A service still not Running
+                    // after 5 passes (20 s) means the card is not ready.
+                    int passes = 0;
                     while (Services.GetServicesStatus("CertPropSvc") != ServiceControllerStatus.Running)
                     {
+                        if (++passes > 5)
+                            return false;
                         Thread.Sleep(4000);
                         Services.StartService("CertPropSvc", 0);
                     }

@@ -143,6 +143,13 @@ namespace Security.Tests.EvdaRex
                 run.Env["GEMCARD_CARD"] = "1";
                 Assert.Equal(0, run.RunEvdaRex("/silent:1 /CheckCardReaderBefore:true"));
                 Assert.Single(RunFolder.ValidSignatures(run.At("OUT/a.pdf")));
+
+                // On Windows 10 the check restarts CertPropSvc (clearing the user's store: a store of the run's own), which never runs here.
+                RunFolder.MakePdf(run.In("b.pdf"), "B");
+                run.Env["XDG_CONFIG_HOME"] = run.At("config");
+                Assert.Equal(0, run.Run("csharp", @"-e 'Microsoft.Win32.Registry.SetValue(@""HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion"", ""productName"", ""Windows 10 Pro"");'"));
+                Assert.Equal(1, run.RunEvdaRex("/silent:1 /CheckCardReaderBefore:true"));
+                Assert.True(File.Exists(run.In("b.pdf")));
             }
         }
 
