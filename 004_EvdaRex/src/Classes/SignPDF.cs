@@ -490,10 +490,10 @@ namespace EvdaRex.Classes
                                         }
                                     }
 
-                                    // Mail is attempted even when signing failed or the file was
-                                    // skipped as already signed, as long as it is not encrypted or
-                                    // protected.
-                                    if (bool.Parse(settings.SendSignedDocuments) && !isEncrypted64 && !isPasswordProtected)
+                                    // Mail is attempted for a file signed now or skipped as already
+                                    // signed, as long as it is not encrypted or protected. A file
+                                    // whose signing failed is not mailed.
+                                    if (bool.Parse(settings.SendSignedDocuments) && !isEncrypted64 && !isPasswordProtected && (isFileSigned || signResult))
                                     {
                                         if (settings.ShowGUI)
                                             if (settings.StatisticsShowForm)
@@ -848,7 +848,7 @@ namespace EvdaRex.Classes
                                 onPagecounter++;
                             }
                         }
-                        if (bool.Parse(settings.SendSignedDocuments))
+                        if (bool.Parse(settings.SendSignedDocuments) && (isFileSigned || signResult))
                         {
                             if (settings.ShowGUI)
                                 if (settings.StatisticsShowForm)

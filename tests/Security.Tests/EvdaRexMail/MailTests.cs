@@ -85,6 +85,24 @@ namespace Security.Tests.EvdaRexMail
             Assert.False(File.Exists(run.In("in", "invoice.pdf")));
         }
 
+        [Fact]
+        public void FailedSigning_MailsNothing()
+        {
+            string signer = run.In("C:", "IxraLin", "IxraLinAction.exe");
+            string launcher = File.ReadAllText(signer);
+            File.WriteAllText(signer, "#!/bin/sh\nexit 1\n");
+            try
+            {
+                Assert.Empty(SignAndMail("mail", "/SendToAllEmails:true"));
+            }
+            finally
+            {
+                File.WriteAllText(signer, launcher);
+            }
+            Assert.True(File.Exists(run.In("notsigned", "invoice.pdf")));
+            Assert.False(File.Exists(run.In("sent", "invoice.pdf")));
+        }
+
         [Theory]
         [InlineData("/SendToFirstEmailOnly:true", "alice@example.com")]
         [InlineData("/SendToFirstNumberOfEmails:true", "alice@example.com,bob@example.org")]
