@@ -1046,9 +1046,10 @@ namespace EvdaRex.Classes
                             fi = new FileInfo(fileName);
                             amazonUtils.DownloadFile(invoice.imageLink, fileName);
                             PDFUtils.ConvertImageToPDF(fileName, fileName.Replace(fi.Extension, ".pdf"));
-                            // The return value of the signer process is not checked. Any run that
-                            // throws nothing counts as signed and is reported as success.
-                            SignPDFUsingIxraLinAction(fileName.Replace(fi.Extension, ".pdf"));
+                            // A failed signer run throws, so the file is not uploaded and the
+                            // invoice is reported with status 6 below.
+                            if (!SignPDFUsingIxraLinAction(fileName.Replace(fi.Extension, ".pdf")))
+                                throw new Exception("קובץ לא נחתם בהצלחה");
                             toAdd = HttpWebUtils.GetFileNameFromUrl(invoice.imageLink);
                             toAdd = toAdd.Replace(".jpg", ".pdf");
                             amazonUtils.UploadFile(invoice.returnPdfToLink + toAdd, fileName.Replace(fi.Extension, ".pdf"));
@@ -1059,7 +1060,8 @@ namespace EvdaRex.Classes
                             fileName = CombineInsideFolder(Path.GetTempPath(), invoice.invoiceId + ".pdf");
                             fi = new FileInfo(fileName);
                             amazonUtils.DownloadFile(invoice.imageLink, fileName);
-                            SignPDFUsingIxraLinAction(fileName);
+                            if (!SignPDFUsingIxraLinAction(fileName))
+                                throw new Exception("קובץ לא נחתם בהצלחה");
                             toAdd = HttpWebUtils.GetFileNameFromUrl(invoice.imageLink);
                             toAdd = toAdd.Replace(".jpg", ".pdf");
                             amazonUtils.UploadFile(invoice.returnPdfToLink + toAdd, fileName);
@@ -1188,9 +1190,10 @@ namespace EvdaRex.Classes
                         if (!isFileSigned)
                             AddLogos(settings, tempFile);
 
-                    // The signer's result is ignored, and the log and counter always record
-                    // success.
-                    SignPDFUsingIxraLinAction(tempFile);
+                    // A file the signer fails on is neither logged, mailed nor uploaded, and stays
+                    // in IN for the next run.
+                    if (!SignPDFUsingIxraLinAction(tempFile))
+                        continue;
                     if (settings.SaveLog)
                         LogUtils.AppendLog(settings.AmazonInFolder + "\\" + tempFile, settings.AmazonOutFolder + "\\" + tempFile, "קובץ נחתם בהצלחה", string.Empty);
                     if (settings.ShowGUI)
@@ -1316,7 +1319,9 @@ namespace EvdaRex.Classes
                     // temp file.
                     if (fi.Extension != ".pdf")
                         return "קובץ לא חוקי לחתימה";
-                    SignPDFUsingIxraLinAction(tempFile);
+                    // A file the signer fails on stays in IN for the next run.
+                    if (!SignPDFUsingIxraLinAction(tempFile))
+                        continue;
                     if (settings.SaveLog)
                         LogUtils.AppendLog(settings.AmazonInFolder + "\\" + tempFile, settings.AmazonOutFolder + "\\" + tempFile, "קובץ נחתם בהצלחה", string.Empty);
                     if (settings.ShowGUI)

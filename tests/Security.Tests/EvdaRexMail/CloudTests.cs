@@ -91,6 +91,8 @@ namespace Security.Tests.EvdaRexMail
         {
             RunFolder.WritePdf(Path.Combine(bucket, "incoming", "a.pdf"), "A for erin@example.com");
             RunFolder.WritePdf(Path.Combine(bucket, "incoming", "b.pdf"), "B");
+            // Editing is locked by an owner password: the signer fails on it.
+            Security.Tests.EvdaRex.RunFolder.MakePdf(Path.Combine(bucket, "incoming", "c.pdf"), "C", "");
             string merge = run.In("merge.pdf");
             RunFolder.WritePdf(merge, "Terms");
             // Outlook in this process: the stand-in's outbox, and OUTLOOK.EXE on the PATH (libole32.so: SoftHsm.runsettings).
@@ -100,7 +102,8 @@ namespace Security.Tests.EvdaRexMail
             Assert.Equal(string.Empty, CloudJob.Run(Config("MergePDF1", merge, "AmazonInFolder", "incoming",
                 "SendSignedDocuments", "true", "SendToAllEmails", "true", "UseOutlook", "true"), false));
 
-            Assert.Empty(Directory.GetFiles(Path.Combine(bucket, "incoming")));
+            Assert.Equal(new[] { "c.pdf" }, Directory.GetFiles(Path.Combine(bucket, "incoming")).Select(Path.GetFileName));
+            Assert.False(File.Exists(Path.Combine(bucket, "OUT", "c.pdf")));
             foreach (string name in new[] { "a.pdf", "b.pdf" })
             {
                 string signed = Path.Combine(bucket, "OUT", name);
@@ -124,7 +127,9 @@ namespace Security.Tests.EvdaRexMail
                 "{\"invoiceId\":\"" + invoiceId + "\",\"imageLink\":\"" + s3.Url + "evdarex/" + image + "\",\"returnPdfToLink\":\"" + s3.Url + "evdarex/" + returnTo + "\",\"status\":\"1\"}";
             File.WriteAllText(Path.Combine(lists, "first.json"), "{\"invoiceArrayCount\":2,\"invoiceArray\":["
                 + Invoice(id, "images/" + id + ".jpg", "signed/") + "," + Invoice("broken-" + id, "images/missing.jpg", "signed/") + "]}");
-            File.WriteAllText(Path.Combine(lists, "second.json"), "{\"invoiceArrayCount\":1,\"invoiceArray\":[" + Invoice(id, "signed/" + id + ".pdf", "second/") + "]}");
+            // The second list also holds the picture, which the signer fails on.
+            File.WriteAllText(Path.Combine(lists, "second.json"), "{\"invoiceArrayCount\":2,\"invoiceArray\":[" + Invoice(id, "signed/" + id + ".pdf", "second/") + ","
+                + Invoice("plain-" + id, "images/" + id + ".jpg", "second/plain-") + "]}");
 
             using (var service = new InvoiceService.InvoiceService(lists, RunFolder.FreePort()))
             {
@@ -138,11 +143,13 @@ namespace Security.Tests.EvdaRexMail
 
             Assert.Equal(2, new iTextSharp.text.pdf.PdfReader(Path.Combine(bucket, "second", id + ".pdf")).AcroFields.GetSignatureNames().Count);
             string[] updates = File.ReadAllLines(Path.Combine(lists, "updates.log")).Select(Uri.UnescapeDataString).ToArray();
-            Assert.Equal(3, updates.Length);
+            Assert.Equal(4, updates.Length);
             Assert.Equal("list=first&invoiceId=" + id + "&status=3&error=", updates[0]);
             Assert.StartsWith("list=first&invoiceId=broken-" + id + "&status=6&error=", updates[1]);
             Assert.Contains("does not exist", updates[1]);
             Assert.Equal("list=second&invoiceId=" + id + "&status=5&error=", updates[2]);
+            Assert.StartsWith("list=second&invoiceId=plain-" + id + "&status=6&error=", updates[3]);
+            Assert.False(File.Exists(Path.Combine(bucket, "second", "plain-" + id + ".pdf")));
         }
     }
 }
