@@ -202,8 +202,8 @@ namespace EvdaRex.Classes
             }
         }
         /// <summary>
-        /// Returns an empty string on success or when an exception is swallowed. Otherwise it
-        /// returns a Hebrew message for the user.
+        /// Returns an empty string on success. Otherwise it returns a Hebrew message for the user,
+        /// or the message of the exception that stopped the run.
         /// </summary>
         public static string SignFilesUsingStore(Settings settings)
         {
@@ -212,9 +212,9 @@ namespace EvdaRex.Classes
             {
                 result = SignFilesInDirectory(settings);
             }
-            catch
+            catch (Exception ex)
             {
-                result = string.Empty;
+                result = ex.Message;
 
             }
 

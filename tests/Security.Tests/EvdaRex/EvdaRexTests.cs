@@ -125,6 +125,11 @@ namespace Security.Tests.EvdaRex
                 string[] log = File.ReadAllLines(Directory.GetFiles(run.At("Logs")).Single());
                 Assert.Equal(5, log.Length);
                 Assert.Contains(log, line => line.Contains("OUT/invoice.pdf"));
+
+                // A setting that does not parse stops the run before any file is touched.
+                RunFolder.MakePdf(run.In("later.pdf"), "Later");
+                Assert.Equal(1, run.RunEvdaRex("/silent:1 /Delay:x"));
+                Assert.True(File.Exists(run.In("later.pdf")));
                 Console.WriteLine(string.Join("|", Directory.GetFileSystemEntries(run.Dir, "*", SearchOption.AllDirectories)));
             }
         }
