@@ -89,14 +89,16 @@ namespace EvdaRex.Classes
                 client.DeliveryMethod = SmtpDeliveryMethod.Network;
                 client.EnableSsl = true;
                 client.Timeout = 30000;
-                // A failure inside client.Send is caught here, so Send still returns true. True
-                // means only that the message was built.
+                // A failure inside client.Send is caught here, so the attachment is still released
+                // below, and Send returns false.
+                bool sent = true;
                 try
                 {
                     client.Send(msg);
                 }
                 catch
                 {
+                    sent = false;
                 }
                 // Releases the attachment's file handle so the file can be moved or deleted after
                 // the send.
@@ -105,7 +107,7 @@ namespace EvdaRex.Classes
                     attachment.Dispose();
                 }
 
-                return true;
+                return sent;
             }
             catch
             {
@@ -114,7 +116,7 @@ namespace EvdaRex.Classes
         }
 
         /// <summary>
-        /// Sends a fixed subject and body with no attachment and no CC. Unlike Send, a failed
+        /// Sends a fixed subject and body with no attachment and no CC. As in Send, a failed
         /// client.Send returns false here.
         /// </summary>
         public static bool Test(String from_email, String from_name, string to,
