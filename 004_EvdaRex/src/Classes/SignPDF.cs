@@ -1413,9 +1413,9 @@ namespace EvdaRex.Classes
             File.Move(tempFile, filePath);
         }
         /// <summary>
-        /// Returns true whenever the address is not ignored, whatever Send reported. The send
-        /// result goes out through sendMailResult instead. In the Outlook branch, target is
-        /// overwritten with the sent-folder path.
+        /// Returns what Send reported, and false for an ignored address. The send result also goes
+        /// out through sendMailResult. In the Outlook branch, target is overwritten with the
+        /// sent-folder path.
         /// </summary>
         private static bool SendMail(Settings settings, ref bool sendMailResult, FileInfo fi, ref string target, frmStatistics frmStatistics, string source, string email)
         {
@@ -1426,24 +1426,24 @@ namespace EvdaRex.Classes
                     OutlookMessage om = new OutlookMessage(settings, email, source);
                     sendMailResult = om.Send();
                     target = Path.Combine(settings.DirectorySent, fi.Name);
-                    if (settings.ShowGUI)
+                    if (sendMailResult && settings.ShowGUI)
                         if (settings.StatisticsShowForm)
                             frmStatistics.AddSent();
                     if (settings.SaveLog)
                         LogUtils.AppendLog(source, target, "נשלח מייל דרך אאוטלוק", email);
-                    return true;
+                    return sendMailResult;
                 }
                 else
                 {
                     SMTPMail sm = new SMTPMail(settings, email, source);
                     sendMailResult = sm.Send();
-                    if (settings.ShowGUI)
+                    if (sendMailResult && settings.ShowGUI)
                         if (settings.StatisticsShowForm)
                             frmStatistics.AddSent();
                     if (settings.SaveLog)
                         LogUtils.AppendLog(source, target, "נשלח מייל דרך SMTP", email);
 
-                    return true;
+                    return sendMailResult;
                 }
             }
             else
@@ -1462,16 +1462,16 @@ namespace EvdaRex.Classes
                 if (bool.Parse(settings.UseOutlook))
                 {
                     OutlookMessage om = new OutlookMessage(settings, email, source);
-                    om.Send();
-                    if (settings.ShowGUI)
+                    bool sent = om.Send();
+                    if (sent && settings.ShowGUI)
                         if (settings.StatisticsShowForm)
                             frmStatistics.AddSent();
                 }
                 else
                 {
                     SMTPMail sm = new SMTPMail(settings, email, source);
-                    sm.Send();
-                    if (settings.ShowGUI)
+                    bool sent = sm.Send();
+                    if (sent && settings.ShowGUI)
                         if (settings.StatisticsShowForm)
                             frmStatistics.AddSent();
                 }

@@ -103,6 +103,14 @@ namespace Security.Tests.EvdaRexMail
             Assert.False(File.Exists(run.In("sent", "invoice.pdf")));
         }
 
+        [Fact]
+        public void RejectedMail_LeavesTheFileInNotSent()
+        {
+            Assert.Empty(SignAndMail("mail", "/SendToAllEmails:true", "/MailPassword:wrong"));
+            Assert.True(File.Exists(run.In("notsent", "invoice.pdf")));
+            Assert.False(File.Exists(run.In("sent", "invoice.pdf")));
+        }
+
         [Theory]
         [InlineData("/SendToFirstEmailOnly:true", "alice@example.com")]
         [InlineData("/SendToFirstNumberOfEmails:true", "alice@example.com,bob@example.org")]
