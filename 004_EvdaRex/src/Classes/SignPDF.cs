@@ -509,10 +509,8 @@ namespace EvdaRex.Classes
                                             {
                                                 if (settings.ShowGUI)
                                                     if (settings.StatisticsShowForm)
-                                                    {
                                                         frmStatistics.txtStatus.Text += "מדפיס את המסמך \r\n";
-                                                        Utils.PrintPDFUsing2Printer(target, settings.PrinterName);
-                                                    }
+                                                Utils.PrintPDFUsing2Printer(fileName, settings.PrinterName);
                                             }
 
                                             if (settings.ShowGUI)
@@ -864,10 +862,8 @@ namespace EvdaRex.Classes
                                 {
                                     if (settings.ShowGUI)
                                         if (settings.StatisticsShowForm)
-                                        {
                                             frmStatistics.txtStatus.Text += "מדפיס את המסמך \r\n";
-                                            Utils.PrintPDFUsing2Printer(target, settings.PrinterName);
-                                        }
+                                    Utils.PrintPDFUsing2Printer(fileName, settings.PrinterName);
                                 }
                                 if (settings.ShowGUI)
                                     if (settings.StatisticsShowForm)

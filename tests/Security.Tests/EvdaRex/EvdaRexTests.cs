@@ -159,6 +159,24 @@ namespace Security.Tests.EvdaRex
         }
 
         [Fact]
+        public void PrintTypeOne_WithMailingOn_PrintsAFileWithNoAddressAgainOnceSigned()
+        {
+            using (var run = new RunFolder())
+            {
+                RunFolder.MakePdf(run.In("a.pdf"), "A");
+                // lp, the print command here, records what it is given.
+                File.WriteAllText(run.At("lp"), "#!/bin/sh\necho \"$@\" >> printed\n");
+                Assert.Equal(0, run.Run("chmod", "+x lp"));
+                run.Env["PATH"] = run.Dir + ":" + Environment.GetEnvironmentVariable("PATH");
+
+                Assert.Equal(0, run.RunEvdaRex("/silent:1 /PrinterDocumentsType:1 /PrinterName:office /SendSignedDocuments:true"));
+
+                Assert.Equal(new[] { "-d office ./IN/a.pdf", "-d office ./IN/a.pdf" }, File.ReadAllLines(run.At("printed")));
+                Assert.Single(RunFolder.ValidSignatures(run.At("NotSent/a.pdf")));
+            }
+        }
+
+        [Fact]
         public void OverrideSettings_ReadsKeyValueArguments()
         {
             Settings settings = Settings.OverrideSettingsWithCommandArguments(new[]
