@@ -13,9 +13,9 @@ namespace EvdaRex.Classes
             {
                 TaskDefinition task = service.NewTask();
                 task.RegistrationInfo.Description = TaskDescription;
-                // A TimeTrigger with no start time set. RegisterTaskDefinition replaces any task
-                // already registered under the same name.
-                task.Triggers.Add(new TimeTrigger());
+                // A DailyTrigger starts now and repeats every day at this time. RegisterTaskDefinition
+                // replaces any task already registered under the same name.
+                task.Triggers.Add(new DailyTrigger());
                 task.Actions.Add(new ExecAction(ExePath, null, null));
                 service.RootFolder.RegisterTaskDefinition(TaskName, task);
             }
