@@ -100,8 +100,7 @@ namespace EvdaRex.Classes
             // ArgumentOutOfRangeException.
             this.NumberOfLogos = NumberOfLogos;
             this.RepeatOnEveryPage = RepeatOnEveryPage;
-            // The FirstPageOnly argument is not used here; the property always starts false.
-            this.FirstPageOnly = false;
+            this.FirstPageOnly = FirstPageOnly;
             // NumberOfLogos only sets the list's starting capacity; the list itself starts empty
             // and must be filled by the caller.
             this.Logos = new List<Logo>(this.NumberOfLogos);
