@@ -57,9 +57,9 @@ namespace EvdaRex.Classes
             {
                 Settings settings = Settings.LoadSettings();
 
-                // The values go into the query string without escaping, so an error text holding
-                // '&' or '#' would split or cut the parameters.
-                string url = string.Format(web_service + "&invoiceId={0}&status={1}&error={2}", invoiceId, status, err);
+                // The values are escaped, so an error text holding '&', '#' or a space stays one
+                // parameter.
+                string url = string.Format(web_service + "&invoiceId={0}&status={1}&error={2}", Uri.EscapeDataString(invoiceId), status, Uri.EscapeDataString(err));
 
                 Debug.Print(url);
 
