@@ -27,6 +27,10 @@ namespace ReadCertificate.Classes
             {
                 return;
             }
+            finally
+            {
+                service.Dispose();
+            }
         }       
         //
         // Get a Windows service's status / state
@@ -37,9 +41,9 @@ namespace ReadCertificate.Classes
             try
             {
                 // create a new service controller
-                ServiceController service = new ServiceController(serviceName);
-                // access service status
-                return service.Status;
+                using (ServiceController service = new ServiceController(serviceName))
+                    // access service status
+                    return service.Status;
             }
             catch
             {
@@ -60,9 +64,12 @@ namespace ReadCertificate.Classes
                 int TickCount = Environment.TickCount;
                 TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
-                // Stopping a service that is not running throws, so it is never started.
-                service.Stop();
-                service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                // Stopping a service that is not running throws, so a stopped one is only started.
+                if (service.Status != ServiceControllerStatus.Stopped)
+                {
+                    service.Stop();
+                    service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                }
 
                 // count the rest of the timeout
                 int nextTick = Environment.TickCount;
@@ -77,6 +84,10 @@ namespace ReadCertificate.Classes
             catch
             {
                 return;
+            }
+            finally
+            {
+                service.Dispose();
             }
         }       
         /// <summary>
@@ -96,6 +107,10 @@ namespace ReadCertificate.Classes
             catch
             {
                 return;
+            }
+            finally
+            {
+                service.Dispose();
             }
         }
     }
