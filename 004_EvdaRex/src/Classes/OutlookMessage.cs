@@ -86,7 +86,7 @@ namespace EvdaRex.Classes
                     return false;
 
                 string OutlookProcess = Path.Combine(OutlookPath, "Outlook.exe");
-                string args = string.Format("/c ipm.note /m \"{0}&subject={1}&body={2}\" ", StripQuotes(MailTo), StripQuotes(settings.MailSubject), StripQuotes(settings.MailBody), MailAttachment);
+                string args = string.Format("/c ipm.note /m \"{0}&subject={1}&body={2}\" /a \"{3}\"", StripQuotes(MailTo), StripQuotes(settings.MailSubject), StripQuotes(settings.MailBody), StripQuotes(MailAttachment));
                 Utils.OpenProcess(OutlookProcess, args, true);
                 return true;
             }
@@ -164,8 +164,8 @@ namespace EvdaRex.Classes
                 FileInfo[] tempFile = diSignatureDir.GetFiles("*.htm");
                 if (tempFile.Length > 0)
                 {
-                    StreamReader SignatureReader = new StreamReader(tempFile[0].FullName, Encoding.Default);
-                    DefaultSignature = SignatureReader.ReadToEnd();
+                    using (StreamReader SignatureReader = new StreamReader(tempFile[0].FullName, Encoding.Default))
+                        DefaultSignature = SignatureReader.ReadToEnd();
                     if (!string.IsNullOrEmpty(DefaultSignature))
                     {
                         string SignatureName = tempFile[0].Name.Replace(tempFile[0].Extension, string.Empty);
