@@ -37,18 +37,18 @@ namespace EvdaRex.Classes
                     using (StreamWriter writer = new StreamWriter(fileName, false, Encoding.UTF8))
                     {
                         writer.WriteLine("תאריך/שעה,קובץ מקור,קובץ יעד,סטאטוס,כתובת דואר אלקטרוני");
-                        // "hh" is the 12-hour clock with no AM/PM marker, so 09:00 and 21:00 both
-                        // log as "09:00".
-                        writer.WriteLine(DateTime.Now.ToString("dd/MM/yy hh:mm") + "," + source + "," + target + "," + status + "," + email);
+                        // "HH" is the 24-hour clock, so 21:00 logs as "21:00". The text fields are
+                        // quoted, so a comma in a path stays in its column.
+                        writer.WriteLine(DateTime.Now.ToString("dd/MM/yy HH:mm") + ",\"" + source + "\",\"" + target + "\",\"" + status + "\",\"" + email + "\"");
                     }
                 }
                 else
                 {
                     using (StreamWriter writer = new StreamWriter(fileName, true, Encoding.UTF8))
                     {
-                        // Fields are joined with commas unquoted, so a path or status holding a
-                        // comma shifts the columns.
-                        writer.WriteLine(DateTime.Now.ToString("dd/MM/yy hh:mm") + "," + source + "," + target + "," + status + "," + email);
+                        // The text fields are quoted, so a path or status holding a comma stays in
+                        // its column.
+                        writer.WriteLine(DateTime.Now.ToString("dd/MM/yy HH:mm") + ",\"" + source + "\",\"" + target + "\",\"" + status + "\",\"" + email + "\"");
                     }
                 }
             }
