@@ -1624,10 +1624,9 @@ namespace EvdaRex.Classes
                 byte[] signingCert = signature.getRawDataSigningCert();
                 chain = CertUtils.BuildCertPath(signingCert, signature.getRawDataAllCertificates());
 
-                // Only the first ".pdf" occurrence anywhere in the path is rewritten, so a folder
-                // named like "x.pdf\" changes too. A source without ".pdf" gives a target equal to
-                // the source, and the FileStream below would then truncate the file being read.
-                string target = source.Replace(".pdf", ".pdf-signed");
+                // The signed copy is written beside the source, "x.pdf" to "x.pdf-signed", so the
+                // target never equals the file being read, whatever the case of its extension.
+                string target = source + "-signed";
 
 
                 using (iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(source))
