@@ -953,10 +953,11 @@ namespace ChromeQUAVITROConnector.Forms
 
 
 
-                // From here on, QUAVITROHelper.DataHtmlB64 is overwritten in place. The PIN checks
-                // above return before this point, so a wrong PIN caught there leaves the HTML
-                // untouched for the next attempt.
+                // QUAVITROHelper.DataHtmlB64 is left untouched: its hash (or its ITCE splice) goes
+                // into dataHtml only, so a wrong PIN, caught above or by the signing call below,
+                // leaves the HTML as it was for the next attempt.
                 DaldeRexResponse.EnumModeDaldeRexResponse ModeDaldeRexResponse = DaldeRexResponse.EnumModeDaldeRexResponse.Attestation;
+                string dataHtml;
 
                 if (QUAVITROHelper.isItce)
                 {
@@ -964,7 +965,7 @@ namespace ChromeQUAVITROConnector.Forms
                     ModeDaldeRexResponse = DaldeRexResponse.EnumModeDaldeRexResponse.FactureEnHash;
                     // ITCE passes the Base64 HTML itself, run through Tools.SpliceText with 76,
                     // instead of a hash, and the response mode becomes FactureEnHash.
-                    QUAVITROHelper.DataHtmlB64 = Tools.SpliceText(QUAVITROHelper.DataHtmlB64, 76, true);
+                    dataHtml = Tools.SpliceText(QUAVITROHelper.DataHtmlB64, 76, true);
                 }
                 else
                 {
@@ -977,12 +978,12 @@ namespace ChromeQUAVITROConnector.Forms
                         // characters ending in one '='.
                         phrase = Convert.ToBase64String(sha256Block.ComputeHash(Convert.FromBase64String(QUAVITROHelper.DataHtmlB64)));
                     }
-                    QUAVITROHelper.DataHtmlB64 = phrase;
+                    dataHtml = phrase;
                 }
 
                 DaldeRexResponse daldeRexResponse = new DaldeRexResponse()
                 {
-                    dataHtml = QUAVITROHelper.DataHtmlB64,
+                    dataHtml = dataHtml,
                     date_heure = DateTime.Now.ToString("yyyyMMdd_HHmmss"),
                     serialNumber_Certificate = Tools.HexToDec(QUAVITROHelper.FilterSerial),
                     x509Certificate = DaldeRexResponse.SpliceText(QUAVITROHelper.X509Cert, 76),

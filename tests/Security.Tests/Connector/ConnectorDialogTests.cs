@@ -63,9 +63,13 @@ namespace Security.Tests.Connector
             CertHelper.CleanListeCertificates();
         }
 
-        [Fact]
-        public void FormSignature_TokenCertificate_WrongPinThenRightPin_SignsWithTheTokenKey()
+        [Theory]
+        [InlineData(Platform.Linux)]
+        [InlineData(Platform.Mac)] // no PIN check first: the signing call itself finds the wrong PIN
+        public void FormSignature_TokenCertificate_WrongPinThenRightPin_SignsWithTheTokenKey(Platform platform)
         {
+            PlatformHelper.SetRunningPlatform(platform);
+            string html = QUAVITROHelper.DataHtmlB64;
             using (var form = new FormSignature())
             {
                 Show(form,
@@ -78,6 +82,8 @@ namespace Security.Tests.Connector
                 Assert.Equal("", form.Tag);
             }
             AssertSigned(QUAVITROHelper.SigValue, new X509Certificate2(hsm.LeafCertDer));
+            // The HTML's hash, not a hash of the hash the first try left behind.
+            Assert.Contains(">" + Convert.ToBase64String(SHA256.Create().ComputeHash(Convert.FromBase64String(html))) + "</ds:Object>", QUAVITROHelper.SigValue);
         }
 
         [Fact]
