@@ -214,7 +214,7 @@ namespace ChromeQUAVITROConnector.Forms
 
 		/// <summary>
 		/// Runs on the worker thread. The result is base64 XML on success, ERR_20, ERR_07 plus a
-		/// count, or an exception message.
+		/// count, or "ERR:" followed by an error message.
 		/// </summary>
 		private void bgwSign_DoWork(object sender, DoWorkEventArgs e)
 		{
@@ -402,7 +402,7 @@ namespace ChromeQUAVITROConnector.Forms
 			catch (Exception ex)
 			{
 				LogHelper.Error("bgwSign_DoWork > Erreur > " + ex.Message + ex.StackTrace);
-				e.Result = ex.Message;
+				e.Result = "ERR:" + ex.Message;
 			}
 		}
 

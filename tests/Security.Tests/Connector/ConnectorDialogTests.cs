@@ -151,6 +151,21 @@ namespace Security.Tests.Connector
         }
 
         [Fact]
+        public void FormAuthentification_UnknownHashAlgorithm_AbortsWithErr17()
+        {
+            QUAVITROHelper.DataToSign = Convert.ToBase64String(Encoding.UTF8.GetBytes("challenge"));
+            QUAVITROHelper.HashAlgorithm = "MD5";
+            using (var form = new FormAuthentification())
+            {
+                var grid = (DataGridView)Ctl(form, "dataGridView1");
+                Show(form, () => PickRow(grid, leaf), () => Pin(form, "txtCodePin", "sbCodePin", SoftHsm.UserPin));
+
+                Assert.Equal(DialogResult.Abort, form.DialogResult);
+                Assert.Contains(MessagesRetour.ERR_17_UNKNOWN_HASH_ALGORITHM, (string)form.Tag);
+            }
+        }
+
+        [Fact]
         public void FormAuthentification_Escape_GivesNoSignature()
         {
             using (var form = new FormAuthentification { IsCloud = false })
