@@ -1055,9 +1055,9 @@ namespace ChromeQUAVITROConnector.Forms
             }
             catch (Exception ex)
             {
-                // The exception message becomes e.Result, which is how the MessagesRetour codes
-                // thrown above reach Completed.
-                e.Result = ex.Message;
+                // The exception message becomes e.Result after "ERR:", which is how the
+                // MessagesRetour codes thrown above reach Completed.
+                e.Result = "ERR:" + ex.Message;
                 QUAVITROHelper.Statut = "KO";
             }
         }

@@ -87,6 +87,19 @@ namespace Security.Tests.Connector
         }
 
         [Fact]
+        public void FormSignature_UnknownHashAlgorithm_AbortsWithErr17()
+        {
+            QUAVITROHelper.HashAlgorithm = "MD5";
+            using (var form = new FormSignature())
+            {
+                Show(form, () => Click(form, "btnSigner"), () => Pin(form, "PKCS11_txtCodePin", "PKCS11_btnOK", SoftHsm.UserPin));
+
+                Assert.Equal(DialogResult.Abort, form.DialogResult);
+                Assert.Contains(MessagesRetour.ERR_17_UNKNOWN_HASH_ALGORITHM, (string)form.Tag);
+            }
+        }
+
+        [Fact]
         public void FormSignature_StoreCertificate_SignsWithItsKey()
         {
             using (MonoStore store = MonoStore.Create("Test-Connector-Store"))
