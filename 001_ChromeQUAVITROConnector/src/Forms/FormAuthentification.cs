@@ -389,8 +389,7 @@ namespace ChromeQUAVITROConnector.Forms
 				{
 
 					LogHelper.Error("Erreur interne lors de la signature de la donnée utile : " + returnMessage);
-					this.Tag = MessagesRetour.ERR_01_INTERNE;
-					this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+					e.Result = "ERR:" + MessagesRetour.ERR_01_INTERNE;
 					return;
 				}
 

@@ -179,6 +179,20 @@ namespace Security.Tests.Connector
         }
 
         [Fact]
+        public void FormAuthentification_EmptyChallenge_AbortsWithErr01()
+        {
+            QUAVITROHelper.DataToSign = ""; // nothing for the useful-data signature
+            using (var form = new FormAuthentification())
+            {
+                var grid = (DataGridView)Ctl(form, "dataGridView1");
+                Show(form, () => PickRow(grid, leaf), () => Pin(form, "txtCodePin", "sbCodePin", SoftHsm.UserPin));
+
+                Assert.Equal(DialogResult.Abort, form.DialogResult);
+                Assert.Equal(MessagesRetour.ERR_01_INTERNE, form.Tag);
+            }
+        }
+
+        [Fact]
         public void FormAuthentification_Escape_GivesNoSignature()
         {
             using (var form = new FormAuthentification { IsCloud = false })
