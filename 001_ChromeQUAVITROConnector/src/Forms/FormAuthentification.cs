@@ -361,8 +361,7 @@ namespace ChromeQUAVITROConnector.Forms
 					default:
 						{
 							LogHelper.Error("Le protocole utilsé pour l'authentification n'a pas été reconnu : '" + LabelMode + "'");
-							this.Tag = MessagesRetour.ERR_12_UNKNOWN_PROTOCOL;
-							this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+							e.Result = "ERR:" + MessagesRetour.ERR_12_UNKNOWN_PROTOCOL;
 							return;
 						}
 				}
