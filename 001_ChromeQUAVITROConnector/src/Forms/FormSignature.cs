@@ -585,8 +585,9 @@ namespace ChromeQUAVITROConnector.Forms
             List<Cert> certificats = CertHelper.GetAllCertificates(ref errorMsg);
 
             string CertificatEnCours = QUAVITROHelper.X509Cert;
-            X509Certificate2 certEnCours = new X509Certificate2(Convert.FromBase64String(CertificatEnCours));
-            string numeroSerieEnCours = certEnCours.SerialNumber;
+            // In ITCE an empty combo leaves no certificate: none is then found below.
+            X509Certificate2 certEnCours = string.IsNullOrEmpty(CertificatEnCours) ? null : new X509Certificate2(Convert.FromBase64String(CertificatEnCours));
+            string numeroSerieEnCours = certEnCours?.SerialNumber;
             Cert cert = null;
             foreach (Cert c in certificats)
             {

@@ -59,6 +59,7 @@ namespace Security.Tests.Connector
         public void Dispose()
         {
             QUAVITROHelper.SigValue = null;
+            QUAVITROHelper.isItce = false;
             PlatformHelper.SetRunningPlatform(Platform.None);
             CertHelper.CleanListeCertificates();
         }
@@ -113,6 +114,24 @@ namespace Security.Tests.Connector
 
                 Assert.Equal(DialogResult.OK, form.DialogResult);
                 AssertSigned(QUAVITROHelper.SigValue, store.Certificate);
+            }
+        }
+
+        [Fact]
+        public void FormSignature_ItceWithoutCertificate_SaysNotFound_ThenAnnuler()
+        {
+            QUAVITROHelper.isItce = true;
+            QUAVITROHelper.FilterSerial = "0BADC0DE"; // no such certificate: the combo stays empty
+            QUAVITROHelper.X509Cert = null;
+            using (var form = new FormSignature())
+            {
+                // The click is posted, as the message box it opens holds the timer's tick.
+                Show(form,
+                    () => { form.BeginInvoke((Action)(() => Click(form, "btnSigner"))); return true; },
+                    () => { Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Certificat non trouvé" && f.Visible); box?.Close(); return box != null; },
+                    () => Click(form, "btnQuitter"));
+
+                Assert.Equal(MessagesRetour.ERR_11_ACTION_ANNULEE_PAR_UTILISATEUR, form.Tag);
             }
         }
 
