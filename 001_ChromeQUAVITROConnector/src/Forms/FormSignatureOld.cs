@@ -391,7 +391,8 @@ namespace ChromeQUAVITROConnector.Forms
                 // Cleared so an error text from the certificate listing is not taken for a signing
                 // error.
                 text = "";
-                // Stays Standard unless the matching store entry is Advanced or Admin.
+                // Stays Standard unless the matching store entry is Advanced or Admin, and when no
+                // entry matches.
                 DaldeRexResponse.EnumMode enumMode = DaldeRexResponse.EnumMode.Standard;
                 Cert cert = null;
                 foreach (Cert cert2 in allCertificates)
@@ -402,7 +403,7 @@ namespace ChromeQUAVITROConnector.Forms
                         break;
                     }
                 }
-                switch (cert.Mode)
+                switch (cert?.Mode)
                 {
                     case EnumMode.Advanced:
                         enumMode = DaldeRexResponse.EnumMode.Advanced;

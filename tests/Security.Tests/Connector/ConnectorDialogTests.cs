@@ -147,6 +147,22 @@ namespace Security.Tests.Connector
             }
         }
 
+        [Fact]
+        public void FormSignatureOld_CertificateInOtherBase64Layout_TakesStandardModeAsTheListedOne()
+        {
+            Func<string, object> sign = cert =>
+            {
+                QUAVITROHelper.X509Cert = cert;
+                using (var form = new FormSignatureOld())
+                {
+                    Show(form, () => Click(form, "btnSigner"));
+                    return form.Tag;
+                }
+            };
+            // Unlisted in that layout (as in a PEM body), it takes Standard mode as the listed one does.
+            Assert.Equal(sign(leaf), sign(System.Text.RegularExpressions.Regex.Replace(leaf, "(.{64})", "$1\n")));
+        }
+
         [Theory]
         [InlineData("FIDO")]
         [InlineData("CYBER")]
