@@ -122,7 +122,7 @@ namespace ChromeQUAVITROConnector
                         while (true)
                         {
                             line = sr.ReadLine();
-                            if (line == null || String.IsNullOrEmpty(line))
+                            if (line == null)
                             {
                                 break;
                             }

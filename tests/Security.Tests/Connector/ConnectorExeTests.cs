@@ -63,6 +63,13 @@ namespace Security.Tests.Connector
         }
 
         [Fact]
+        public void Config_IsReadPastABlankLine()
+        {
+            File.WriteAllText(Path.Combine(work, "config.ini"), "FORCE_PKCS11=1\n\nCHEMIN_DLL=" + SoftHsm.ModulePath + "\n");
+            Assert.Equal(SoftHsm.ModulePath, Call("{'action':'GetDLL'}"));
+        }
+
+        [Fact]
         public void TokenActions_ListTheCertificate_AndItsRemainingTries()
         {
             string leaf = Convert.ToBase64String(hsm.LeafCertDer);
