@@ -578,11 +578,12 @@ namespace ChromeQUAVITROConnector
                     byte[] bytes = new byte[4];
                     stdin.Read(bytes, 0, 4);
                     length = System.BitConverter.ToInt32(bytes, 0);
+                    byte[] message = new byte[length];
                     for (int i = 0; i < length; i++)
                     {
-                        stringData.Append((char)stdin.ReadByte());
+                        message[i] = (byte)stdin.ReadByte();
                     }
-                    input = stringData.ToString();
+                    input = Encoding.UTF8.GetString(message); // the browser sends UTF-8 JSON
                 }
                 else
                 {
