@@ -1012,7 +1012,7 @@ namespace ChromeQUAVITROConnector.Forms
                     LogHelper.Error("Erreur lors de la signature QUAVITRO : " + error);
                     // Matching is on message text, in French and English, and the order counts: a
                     // cancel message is recognised before any other case. Unrecognised errors are
-                    // rethrown and their text becomes the result.
+                    // rethrown and their text becomes the result after "ERR:".
                     if (error.ToLower().Contains("annulé") || error.ToLower().Contains("cancelled"))// Sur Mac l'icône VirtualKey est remplacé par un Cancelled !!!
                         throw new Exception(MessagesRetour.ERR_11_ACTION_ANNULEE_PAR_UTILISATEUR);
                     else if (error.ToLower().Contains("le jeu de clés n'existe pas"))
