@@ -632,7 +632,7 @@ namespace ChromeQUAVITROConnector
 
                         foreach (X509Certificate2 cert in store.Certificates)
                         {
-                            if (cert.SerialNumber.ToLower().Contains(sn2.ToLower()))
+                            if (cert.SerialNumber.ToLower().TrimStart('0').Equals(sn2.ToLower().TrimStart('0')))
                             {
                                 byte[] btReturn = null;
                                 try
