@@ -667,6 +667,11 @@ namespace ChromeQUAVITROConnector
                             }
                         }
 
+                        if (string.IsNullOrEmpty(strSigned))
+                        {
+                            throw new Exception(MessagesRetour.ERR_05_CERTIFICATE_NOT_FOUND);
+                        }
+
                         break;
                     case EnumMode.PKCS11:
 

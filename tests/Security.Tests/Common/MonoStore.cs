@@ -5,6 +5,7 @@
 // Use:
 //   using (MonoStore cert = MonoStore.Create("Test-Store"))   // a new self-signed RSA-2048 certificate
 //   { ... cert.Base64 ... cert.Certificate ... }              // (digitalSignature, nonRepudiation)
+//   MonoStore.Create("Test-Store", "01AB")                    // the same with serial 01AB
 //   using (MonoStore cert = MonoStore.Add(der, "/path/key.pem"))  // a given certificate and its PEM key
 //   Dispose removes the certificate and its key pair from the store.
 //
@@ -47,12 +48,12 @@ namespace Security.Tests.Common
 
         private MonoStore(X509Certificate2 certificate) { Certificate = certificate; }
 
-        public static MonoStore Create(string commonName)
+        public static MonoStore Create(string commonName, string serialHex = null)
         {
             string dir = Path.Combine(Dir, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             var psi = new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -outform DER -out cert.der -days 3650 -subj /CN=" + commonName
-                + " -addext keyUsage=critical,digitalSignature,nonRepudiation") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
+                + " -addext keyUsage=critical,digitalSignature,nonRepudiation" + (serialHex == null ? "" : " -set_serial 0x" + serialHex)) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
             using (Process p = Process.Start(psi))
             {
                 string output = p.StandardError.ReadToEnd();

@@ -90,6 +90,19 @@ namespace Security.Tests.ConnectorLibrary
         }
 
         [Fact]
+        public void DaldeRexResponse_StoreKey_WhenNoStoreCertificateHasTheSerial_GivesErr05()
+        {
+            // The token's certificate is not in the store, which holds one whose serial ends with its serial.
+            using (MonoStore.Create("Test-CAPI-Serial", "01" + new X509Certificate2(hsm.LeafCertDer).SerialNumber))
+            {
+                string err = "";
+                NewResponse(leaf).SignerSignedInfo(EnumMode.Logiciel, ref err);
+
+                Assert.Equal(MessagesRetour.ERR_05_CERTIFICATE_NOT_FOUND, err);
+            }
+        }
+
+        [Fact]
         public void WrongPin_GivesErr07_AndLowersTheRemainingTries_UntilARightLogin()
         {
             string err = "";
