@@ -388,8 +388,7 @@ namespace ChromeQUAVITROConnector_DLL.Api
             }
             catch (Exception exc)
             {
-                // On failure err is not set, so an empty result with an empty err is the only sign
-                // of an error.
+                err = exc.Message;
                 LogQuavitro.MyLog.Error("GetListeCertificats > Erreur > " + exc.Message + " " + exc.StackTrace);
             }
 
