@@ -209,6 +209,8 @@ namespace ChromeQUAVITROConnector_DLL
                     // The verifier sent here is the one PKCEHelper.Init stored next to its
                     // challenge. The provider checks the pair.
                     var retturboGetCertsResult = Helper.GetListeCertificatsFromAuthCode(AuthCode, quavitro.QUAVITROHelper.CodeVerifier, ref err);
+                    if (!string.IsNullOrEmpty(err))
+                        throw new Exception(err);
 
                     quavitro.QUAVITROHelper.CloudSignatureData.IdJeton = retturboGetCertsResult.IdJeton;
                     quavitro.QUAVITROHelper.CloudSignatureData.ListeCerts = retturboGetCertsResult.Certs;

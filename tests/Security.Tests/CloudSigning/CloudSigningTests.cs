@@ -129,5 +129,19 @@ namespace Security.Tests.CloudSigning
             var ex = Assert.ThrowsAny<Exception>(() => new FormWebView2().Dispose());
             Assert.Contains("ERR_CONSTRUCTEUR_INCONNU", ex.Message);
         }
+
+        [Fact]
+        public void SignIn_WhenTheProviderRefusesTheCode_SavesNoSession()
+        {
+            using (var form = new FormWebView2())
+            {
+                // Not the verifier of this sign-in's challenge: the service refuses the code.
+                QUAVITROHelper.CodeVerifier = "autre";
+                ConnectorDialogTests.Show(form,
+                    () => ConnectorDialogTests.Ctl(form, "lblP").Text == "Récupération des certificats...",
+                    () => { form.Close(); return true; });
+            }
+            Assert.False(File.Exists(ApiHelper.PATH_JETON_SESSION));
+        }
     }
 }
