@@ -122,6 +122,15 @@ namespace Security.Tests.CloudSigning
         }
 
         [Fact]
+        public void ProcessSignature_WhenTheApiCannotBeReached_SetsTheError()
+        {
+            var api = new ApiHelper(ApiHelper.EnumTypeUsage.CloudSignature, ApiHelper.EnumCSCConstructeur.Certinomis) { FQDN_API = "127.0.0.1:1" };
+            string err = "";
+            api.ProcessSignature(new[] { Convert.ToBase64String(new byte[32]) }, "", "", cloud.Service.UserCertificate, ref err);
+            Assert.NotEqual("", err);
+        }
+
+        [Fact]
         public void SignIn_WhenTheLoginUrlCallFails_EndsWithTheServiceError()
         {
             // The service knows no provider None: the form must not open and wait for a URL.

@@ -533,6 +533,7 @@ namespace ChromeQUAVITROConnector_DLL.Api
             }
             catch (Exception exc)
             {
+                err = exc.Message;
                 LogQuavitro.MyLog.Error("GetListeCertificats > Erreur > " + exc.Message + " " + exc.StackTrace);
             }
             finally
