@@ -168,6 +168,15 @@ namespace ChromeQUAVITROConnector_DLL
 
         private void webView21_CoreWebView2InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e)
         {
+            // Without a browser engine (e.g. the WebView2 runtime missing) there is no page to show:
+            // the error is logged and the form closes.
+            if (!e.IsSuccess)
+            {
+                MyLog.Error("webView21_CoreWebView2InitializationCompleted > Erreur > " + e.InitializationException?.Message);
+                Close();
+                return;
+            }
+
             while (string.IsNullOrEmpty(UrlOAuth))
                 Thread.Sleep(500);
 
