@@ -75,6 +75,9 @@ namespace ChromeQUAVITROConnector_DLL
                 quavitro.QUAVITROHelper.CloudSignatureData.IsCodePinRequis = turboGetCscUrlResult.IsCodePinrequis;
 
                 UrlOAuth = turboGetCscUrlResult.urlOAuth;
+                // The browser handler waits for this URL, so an answer without one ends here.
+                if (string.IsNullOrEmpty(UrlOAuth))
+                    throw new Exception("ERR_00_NULL_URL_OAUTH");
 
 
 
