@@ -616,6 +616,8 @@ namespace ChromeQUAVITROConnector
                     case EnumMode.CAPI:
                         X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser); // "MY" by default, another folder than "My" in Mono's store
                         store.Open(OpenFlags.ReadOnly);
+                        X509Certificate2Collection certificates = new X509Certificate2Collection(store.Certificates);
+                        store.Close();
 
                         #region CONVERSION SERIALNUMBER
                         int i;
@@ -630,7 +632,7 @@ namespace ChromeQUAVITROConnector
                         }
                         #endregion
 
-                        foreach (X509Certificate2 cert in store.Certificates)
+                        foreach (X509Certificate2 cert in certificates)
                         {
                             if (cert.SerialNumber.ToLower().TrimStart('0').Equals(sn2.ToLower().TrimStart('0')))
                             {
