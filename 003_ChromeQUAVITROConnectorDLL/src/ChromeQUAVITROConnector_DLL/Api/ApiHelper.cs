@@ -573,9 +573,16 @@ namespace ChromeQUAVITROConnector_DLL.Api
                 bool needOpenWebView = false;
                 if (System.IO.File.Exists(PATH_JETON_SESSION))
                 {
-                    // Invalid JSON throws into the catch below and no login window is shown; a
-                    // file that deserializes to null is handled below.
-                    apiJetonSession = JsonConvert.DeserializeObject<ApiJetonSession>(System.IO.File.ReadAllText(PATH_JETON_SESSION));
+                    // Invalid JSON, like a file that deserializes to null, is handled below as no
+                    // session.
+                    try
+                    {
+                        apiJetonSession = JsonConvert.DeserializeObject<ApiJetonSession>(System.IO.File.ReadAllText(PATH_JETON_SESSION));
+                    }
+                    catch (JsonException)
+                    {
+                        apiJetonSession = null;
+                    }
                 }
                 else
                 {
