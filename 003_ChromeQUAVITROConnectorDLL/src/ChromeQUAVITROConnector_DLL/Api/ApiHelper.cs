@@ -349,10 +349,9 @@ namespace ChromeQUAVITROConnector_DLL.Api
 
                 GetClientCredentials(ref err);
 
-                // AuthCode and codeVerifier are inserted into the query string as they are, with
-                // no URL encoding.
+                // AuthCode and codeVerifier are URL-encoded into the query string.
                 RestClient client = new RestClient(string.Format("https://{0}/CSC/GetCertificatsFromAuthCode?Constructeur={1}&AuthCode={2}&CodeVerifier={3}",
-                    this.FQDN_API, this.CSCConstructeur, AuthCode, codeVerifier));
+                    this.FQDN_API, this.CSCConstructeur, System.Web.HttpUtility.UrlEncode(AuthCode), System.Web.HttpUtility.UrlEncode(codeVerifier)));
                 client.Timeout = 60000;
 
                 RestRequest request = new RestRequest(Method.GET);
