@@ -300,6 +300,7 @@ namespace ChromeQUAVITROConnector
             catch (Exception ex)
             {
                 LogHelper.Error("Erreur lors du calcul du hash : " + ex.Message + ex.StackTrace);
+                throw;
             }
 
             this.digestValue_DataHtml = digestValue_DataHtml_Str;
