@@ -454,7 +454,7 @@ namespace ChromeQUAVITROConnector
                     // sigpol (obligatoire)
                     // Alimenter automatiquement grâce ça à la requete JSON
                     this.sigpolicy_identifier = (tempSignaturePolicy != null && tempSignaturePolicy.Length > 0) ? tempSignaturePolicy[0] : "1.2.250.1.252.1.1";
-                    string sigpolicy_digestmethod = (tempSignaturePolicy != null && tempSignaturePolicy.Length > 1) ? tempSignaturePolicy[1] : "http://www.w3.org/2000/09/xmldsig#rsa-sha1";
+                    string sigpolicy_digestmethod = (tempSignaturePolicy != null && tempSignaturePolicy.Length > 1) ? tempSignaturePolicy[1] : "http://www.w3.org/2000/09/xmldsig#sha1";
 
                     this.sigpolicy_digestvalue = (tempSignaturePolicy != null && tempSignaturePolicy.Length > 2) ? tempSignaturePolicy[2] : "VALEURDUHASHENBASE64";
                     this.sigpolicy_description = (tempSignaturePolicy != null && tempSignaturePolicy.Length > 3) ? tempSignaturePolicy[3] : "Ceci est une description un peu longue de la politique de signature proposée par le service";
