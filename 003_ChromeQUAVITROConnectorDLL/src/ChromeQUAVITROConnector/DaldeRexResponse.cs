@@ -550,6 +550,7 @@ namespace ChromeQUAVITROConnector
                         LogHelper.Error("Erreur lors du calcul du Hash Xades : " + ex.Message + ex.StackTrace);
                         break;
                 }
+                throw;
             }
 
             digestValue_Xades = digestValue_Certificate_Str;
@@ -911,6 +912,10 @@ namespace ChromeQUAVITROConnector
                 // On calcul le hash
                 string err = "";
                 Hash = ToolsNS.Tools.Hash(btCanonisation, ref err);
+                if (!string.IsNullOrEmpty(err))
+                {
+                    throw new Exception(err);
+                }
             }
             catch (Exception ex)
             {
@@ -924,6 +929,7 @@ namespace ChromeQUAVITROConnector
                         LogHelper.Error("Erreur lors de la canonisation via CanonizeEx : " + ex.Message + ex.StackTrace);
                         break;
                 }
+                throw;
             }
 
             return canonizeForHash;
