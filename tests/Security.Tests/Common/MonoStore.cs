@@ -54,14 +54,28 @@ namespace Security.Tests.Common
             Directory.CreateDirectory(dir);
             var psi = new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -outform DER -out cert.der -days 3650 -subj /CN=" + commonName
                 + " -addext keyUsage=critical,digitalSignature,nonRepudiation" + (serialHex == null ? "" : " -set_serial 0x" + serialHex)) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
-            using (Process p = Process.Start(psi))
-            {
-                string output = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                if (p.ExitCode != 0)
-                    throw new InvalidOperationException("openssl req failed: " + output);
-            }
+            // Mono gives a store certificate back without its key when a private key part, at its
+            // full length, starts with a zero byte (about 1 key in 50): such a key is made again.
+            do
+                using (Process p = Process.Start(psi))
+                {
+                    string output = p.StandardError.ReadToEnd();
+                    p.WaitForExit();
+                    if (p.ExitCode != 0)
+                        throw new InvalidOperationException("openssl req failed: " + output);
+                }
+            while (!FullLengthParts(Path.Combine(dir, "key.pem")));
             return Add(File.ReadAllBytes(Path.Combine(dir, "cert.der")), Path.Combine(dir, "key.pem"));
+        }
+
+        private static bool FullLengthParts(string pemKeyPath)
+        {
+            using (var reader = new StreamReader(pemKeyPath))
+            {
+                var k = (RsaPrivateCrtKeyParameters)new PemReader(reader).ReadObject();
+                return k.Exponent.BitLength > 2040 && k.P.BitLength > 1016 && k.Q.BitLength > 1016
+                    && k.DP.BitLength > 1016 && k.DQ.BitLength > 1016 && k.QInv.BitLength > 1016;
+            }
         }
 
         public static MonoStore Add(byte[] certDer, string pemKeyPath)
