@@ -497,7 +497,7 @@ namespace ChromeQUAVITROConnector
         /// </summary>
         public static string SignerPKCS11(string dataToSign, bool isHash, string DLL_PP = "", string OID = "")
         {
-            string resultat = "";
+            string resultat = MessagesRetour.ERR_08_SIGN_FAILED;
 
             bool isCertDetected = false;
 
@@ -608,19 +608,13 @@ namespace ChromeQUAVITROConnector
                                 if (objectHandles != null)
                                     LogHelper.Debug("Handles trouvés : " + objectHandles.Count);
 
-                                // Index du certificat, qui nous permettra de récupérer ensuite la clé privée associée
-                                int imodule = -1;
-
                                 // On itère les handles des certificats trouvés
                                 foreach (ObjectHandle certObjectHandle in objectHandles)
                                 {
-                                    // imodule starts at -1 and is incremented before any other
-                                    // work, so it equals the zero-based position of
-                                    // certObjectHandle in objectHandles, including handles that
-                                    // did not match.
-                                    imodule += 1;
                                     List<CKA> attributesToLoad = new List<CKA>();
                                     attributesToLoad.Add(CKA.CKA_VALUE);
+                                    // CKA_ID du certificat, qui nous permettra de récupérer ensuite la clé privée associée
+                                    attributesToLoad.Add(CKA.CKA_ID);
                                     List<ObjectAttribute> attributes = session.GetAttributeValue(certObjectHandle, attributesToLoad);
 
                                     // Récupération du certificat au basé 64
@@ -760,7 +754,8 @@ namespace ChromeQUAVITROConnector
                                         LogHelper.Debug("Récupération du handle de la clé privée ...");
                                         objectAttributes = new List<ObjectAttribute>
                                         {
-                                            new ObjectAttribute(CKA.CKA_CLASS, CKO.CKO_PRIVATE_KEY)
+                                            new ObjectAttribute(CKA.CKA_CLASS, CKO.CKO_PRIVATE_KEY),
+                                            new ObjectAttribute(CKA.CKA_ID, attributes[1].GetValueAsByteArray())
                                         };
 
                                         LogHelper.Debug("Récupération du handle de la clé privée terminé, récupération des objets rattachés ...");
@@ -773,17 +768,9 @@ namespace ChromeQUAVITROConnector
 
                                         ObjectHandle ph = null;
 
-                                        // On prend le handle associé à l'index trouvé
-                                        if (objectList.Count > imodule)
-                                        {
-                                            LogHelper.Debug("Récupération du handle de la clé privée n°" + imodule);
-                                            ph = objectList[imodule];
-                                        }
-                                        else
-                                        {
-                                            LogHelper.Debug("Récupération du handle de la clé privée n°0");
-                                            ph = objectList[0];
-                                        }
+                                        // On prend la clé privée qui porte le CKA_ID du certificat
+                                        LogHelper.Debug("Récupération du handle de la clé privée n°0");
+                                        ph = objectList[0];
 
                                         // On fait la signature
                                         LogHelper.Debug("Signature ...");
@@ -943,8 +930,8 @@ namespace ChromeQUAVITROConnector
                 }
 
                 // Reached only when no DLL returned a signature. If the certificate was matched
-                // but a non-ERR error occurred, the method falls through and returns the empty
-                // resultat.
+                // but a non-ERR error occurred, the method falls through and returns resultat,
+                // ERR_08_SIGN_FAILED.
                 if (!isCertDetected)
                     return MessagesRetour.ERR_05_CERTIFICATE_NOT_FOUND;
             }

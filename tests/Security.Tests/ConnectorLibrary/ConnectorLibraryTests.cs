@@ -134,6 +134,10 @@ namespace Security.Tests.ConnectorLibrary
 
             var rsa = (RSA)new X509Certificate2(hsm.LeafCertDer).PublicKey.Key;
             Assert.True(rsa.VerifyHash(hash, Convert.FromBase64String(signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1), signature);
+
+            // The root CA's certificate (CKA_ID 02) has no key on the token: the leaf's key does not sign for it.
+            QUAVITROHelper.X509Cert = Convert.ToBase64String(hsm.RootCertDer);
+            Assert.Equal(MessagesRetour.ERR_08_SIGN_FAILED, PKCS11Helper.SignerPKCS11(Convert.ToBase64String(hash), true));
         }
 
         [Fact]
