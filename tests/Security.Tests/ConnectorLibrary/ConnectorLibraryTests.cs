@@ -138,6 +138,12 @@ namespace Security.Tests.ConnectorLibrary
             // The root CA's certificate (CKA_ID 02) has no key on the token: the leaf's key does not sign for it.
             QUAVITROHelper.X509Cert = Convert.ToBase64String(hsm.RootCertDer);
             Assert.Equal(MessagesRetour.ERR_08_SIGN_FAILED, PKCS11Helper.SignerPKCS11(Convert.ToBase64String(hash), true));
+
+            // With SHA1 set, the hash is still signed as it is, not hashed again.
+            QUAVITROHelper.X509Cert = leaf;
+            QUAVITROHelper.HashAlgorithm = "SHA1";
+            signature = PKCS11Helper.SignerPKCS11(Convert.ToBase64String(hash), true);
+            Assert.True(rsa.VerifyHash(hash, Convert.FromBase64String(signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1), signature);
         }
 
         [Fact]
