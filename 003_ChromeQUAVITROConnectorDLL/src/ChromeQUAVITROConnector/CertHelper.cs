@@ -287,7 +287,16 @@ namespace ChromeQUAVITROConnector
                     List<Cert> retourCertsFinaux = new List<Cert>();
                     if (string.IsNullOrEmpty(QUAVITROHelper.FilterCertificateAuthority) == false)
                     {
-                        byte[] arrFilterAC = System.Convert.FromBase64String(QUAVITROHelper.FilterCertificateAuthority);
+                        // A filter that is not Base64 allows no authority: every certificate is removed.
+                        byte[] arrFilterAC = new byte[0];
+                        try
+                        {
+                            arrFilterAC = System.Convert.FromBase64String(QUAVITROHelper.FilterCertificateAuthority);
+                        }
+                        catch (FormatException ex)
+                        {
+                            err = ex.Message;
+                        }
                         string strFilterAC = System.Text.Encoding.UTF8.GetString(arrFilterAC);
                         strFilterAC = strFilterAC.ToLower();
                         List<String> lstFilterAC = new List<string>(strFilterAC.Split('|'));

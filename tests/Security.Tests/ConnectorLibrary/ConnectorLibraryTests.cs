@@ -35,6 +35,7 @@ namespace Security.Tests.ConnectorLibrary
             QUAVITROHelper.QuameRelOuIxbetro = false;
             QUAVITROHelper.SignHash = false;
             QUAVITROHelper.DataToSign = "Donnee utile";
+            QUAVITROHelper.FilterCertificateAuthority = null;
             PlatformHelper.SetRunningPlatform(Platform.Linux);
             CertHelper.CleanListeCertificates();
         }
@@ -58,6 +59,18 @@ namespace Security.Tests.ConnectorLibrary
             Assert.Equal(3, cert.PKCS11_NbTentativesRestantes);
             // The root CA has no NonRepudiation usage.
             Assert.DoesNotContain(certs, c => c.RawData == Convert.ToBase64String(hsm.RootCertDer));
+        }
+
+        [Fact]
+        public void GetAllCertificates_CoopWithACaFilterNotInBase64_KeepsNoCertificate()
+        {
+            QUAVITROHelper.TypeExecutable = QUAVITROHelper.EnumTypeExecutable.Coop;
+            QUAVITROHelper.FilterCertificateAuthority = "CN=Test-Root-CA,";
+            string err = "";
+
+            Assert.Empty(CertHelper.GetAllCertificates(ref err));
+            Assert.NotEqual("", err);
+            Assert.Empty(CertHelper.GetAllCertificates(ref err)); // from the cache
         }
 
         [Fact]
