@@ -171,7 +171,7 @@ namespace ChromeQUAVITROConnector
 
         /// <summary>
         /// Returns the cached list when there is one. Otherwise it keeps only certificates that
-        /// have a private key, a key of at least 2048 bits and, for the editions listed in the
+        /// have a private key, an RSA key of at least 2048 bits and, for the editions listed in the
         /// switch, a NotAfter that has not passed.
         /// </summary>
         public static List<X509Certificate2> ListerCertificatsCAPI_X509()
@@ -205,8 +205,10 @@ namespace ChromeQUAVITROConnector
                         isOk = false;
                     }
 
-                    //On prend une clé size de 2048 minimum
-                    if (collectionCer.PublicKey.Key.KeySize < 2048)
+                    //On prend une clé RSA de 2048 minimum (la clé d'un autre algorithme ne se lit pas)
+                    if (collectionCer.PublicKey.Oid.Value != "1.2.840.113549.1.1.1")
+                        isOk = false;
+                    else if (collectionCer.PublicKey.Key.KeySize < 2048)
                     {
                         LogHelper.Info("La clé publique du certificat " + collectionCer.SubjectName.Name + " (" + collectionCer.IssuerName.Name + ") n'est pas de taille 2048 : taille trouvée = " + collectionCer.PublicKey.Key.KeySize + " => pas d'ajout");
                         isOk = false;
@@ -297,8 +299,10 @@ namespace ChromeQUAVITROConnector
                         isOk = false;
                     }
 
-                    //On prend une clé size de 2048 minimum
-                    if (collectionCer.PublicKey.Key.KeySize < 2048)
+                    //On prend une clé RSA de 2048 minimum (la clé d'un autre algorithme ne se lit pas)
+                    if (collectionCer.PublicKey.Oid.Value != "1.2.840.113549.1.1.1")
+                        isOk = false;
+                    else if (collectionCer.PublicKey.Key.KeySize < 2048)
                     {
                         isOk = false;
                     }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -78,6 +80,30 @@ namespace Security.Tests.ConnectorLibrary
         {
             using (MonoStore store = MonoStore.Create("Test-CAPI-List"))
                 Assert.Contains(store.Base64, CAPIHelper.ListerCertificatsCAPI());
+        }
+
+        [Fact]
+        public void ListerCertificatsCAPI_PassesOverAnEcCertificateListedBeforeTheStoreCertificate()
+        {
+            using (MonoStore store = MonoStore.Create("Test-CAPI-After-EC"))
+            {
+                var my = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                my.Open(OpenFlags.ReadWrite);
+                // The store lists its files in directory order: a new EC certificate until it comes first.
+                X509Certificate2 ec;
+                while (true)
+                {
+                    my.Add(ec = new X509Certificate2(EcCertificateDer()));
+                    if (StoreIndex(ec) < StoreIndex(store.Certificate)) break;
+                    my.Remove(ec);
+                }
+                try
+                {
+                    Assert.Contains(store.Base64, CAPIHelper.ListerCertificatsCAPI());
+                    Assert.Contains(store.Certificate, CAPIHelper.ListerCertificatsCAPI_X509());
+                }
+                finally { my.Remove(ec); my.Close(); }
+            }
         }
 
         [Fact]
@@ -168,6 +194,29 @@ namespace Security.Tests.ConnectorLibrary
             Assert.NotEqual("0612345678", cipher);
             Assert.Equal("0612345678", ToolsNS.Tools.Decrypter(cipher, ref err));
             Assert.Equal("", err);
+        }
+
+        // An EC certificate without its key, made by openssl.
+        private static byte[] EcCertificateDer()
+        {
+            var psi = new ProcessStartInfo("openssl", "req -x509 -newkey ec -pkeyopt ec_paramgen_curve:prime256v1 -nodes -keyout /dev/null -outform DER -days 3650 -subj /CN=Test-CAPI-EC")
+                { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process p = Process.Start(psi))
+            using (var der = new MemoryStream())
+            {
+                p.StandardOutput.BaseStream.CopyTo(der);
+                p.WaitForExit();
+                return der.ToArray();
+            }
+        }
+
+        private static int StoreIndex(X509Certificate2 cert)
+        {
+            var my = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            my.Open(OpenFlags.ReadOnly);
+            int index = my.Certificates.Cast<X509Certificate2>().ToList().FindIndex(c => c.Thumbprint == cert.Thumbprint);
+            my.Close();
+            return index;
         }
 
         // FormSignature's worker: the response, SignedInfo signed, then the useful data.
