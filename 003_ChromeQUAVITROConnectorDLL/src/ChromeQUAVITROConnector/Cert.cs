@@ -51,7 +51,7 @@ namespace ChromeQUAVITROConnector
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.RawData == null ? 0 : this.RawData.GetHashCode();
         }
 
         /// <summary>

@@ -61,6 +61,8 @@ namespace Security.Tests.ConnectorLibrary
             Assert.Equal(3, cert.PKCS11_NbTentativesRestantes);
             // The root CA has no NonRepudiation usage.
             Assert.DoesNotContain(certs, c => c.RawData == Convert.ToBase64String(hsm.RootCertDer));
+            // Found by value in a hash set too.
+            Assert.True(new HashSet<Cert>(certs).Contains(new Cert { RawData = leaf }));
         }
 
         [Fact]
