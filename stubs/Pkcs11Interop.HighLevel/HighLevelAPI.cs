@@ -79,8 +79,8 @@ namespace Net.Pkcs11Interop.HighLevelAPI
         private readonly ITokenFlags _flags;
         internal TokenFlags(ITokenFlags flags) { _flags = flags; }
         public bool UserPinCountLow => _flags.UserPinCountLow;
-        public bool SoPinFinalTry => _flags.SoPinFinalTry;
-        public bool SoPinLocked => _flags.SoPinLocked;
+        public bool UserPinFinalTry => _flags.UserPinFinalTry;
+        public bool UserPinLocked => _flags.UserPinLocked;
     }
 
     public class Session : IDisposable

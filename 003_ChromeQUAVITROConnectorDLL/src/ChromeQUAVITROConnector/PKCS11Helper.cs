@@ -194,15 +194,15 @@ namespace ChromeQUAVITROConnector
                                     TokenFlags result = tokenInfo.TokenFlags;
 
                                     // The attempt count comes from token flags, not from a
-                                    // counter: user-count-low gives 2, SO final try gives 1, SO
+                                    // counter: user-count-low gives 2, user final try gives 1, user
                                     // locked gives 0, otherwise 3. Swift-labelled or SafeNet
-                                    // tokens with the SO-locked flag are still reported as 3.
+                                    // tokens with the user-locked flag are still reported as 3.
                                     int nbTentativesRestantes = 3;
                                     if (result.UserPinCountLow)
                                         nbTentativesRestantes = 2;
-                                    else if (result.SoPinFinalTry)
+                                    else if (result.UserPinFinalTry)
                                         nbTentativesRestantes = 1;
-                                    else if (result.SoPinLocked)
+                                    else if (result.UserPinLocked)
                                     {
                                         // Label and ManufacturerId are compared in lower case, so
                                         // matching ignores case.
@@ -1038,9 +1038,9 @@ namespace ChromeQUAVITROConnector
                             nbTentativesRestantes = 3;
                             if (result.UserPinCountLow)
                                 nbTentativesRestantes = 2;
-                            else if (result.SoPinFinalTry)
+                            else if (result.UserPinFinalTry)
                                 nbTentativesRestantes = 1;
-                            else if (result.SoPinLocked)
+                            else if (result.UserPinLocked)
                                 nbTentativesRestantes = 0;
                             else
                                 nbTentativesRestantes = 3;
