@@ -79,7 +79,7 @@ public static class MessagesRetour
 
     public static string ERR_19_UPDATE_EXE_NECESSAIRE = "ERR_19_UPDATE_EXE_NECESSAIRE";
 
-    public static string ERR_20_PIN_LOCKED = "ERR_20_PIN_LOCKED ";
+    public static string ERR_20_PIN_LOCKED = "ERR_20_PIN_LOCKED";
 
     public static string ERR_21_MISSING_PIN_CODE = "ERR_21_MISSING_PIN_CODE";
 
