@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Text;
 
 namespace LogQuavitro
@@ -31,9 +32,9 @@ namespace LogQuavitro
             }
             Error("BASE_EX : " + e.Message + " " + e.StackTrace);
             i++;
-            foreach (Exception inner in GetInnerExceptions(e))
+            foreach (Exception inner in GetInnerExceptions(e).Skip(1))
             {
-                Error(string.Format("INNER_EX {0} : {1} {2}", i, inner.Message, inner.StackTrace));
+                Error(string.Format("INNER_EX {0} : {1} {2}", i++, inner.Message, inner.StackTrace));
                 }
         }
 
