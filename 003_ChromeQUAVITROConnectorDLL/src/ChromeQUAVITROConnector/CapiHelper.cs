@@ -119,16 +119,18 @@ namespace ChromeQUAVITROConnector
                         try
                         {
                             // Pass the hash to be signed by SignHash
-                            RSACryptoServiceProvider csp = new RSACryptoServiceProvider();
-                            // Copying the key through XML needs the private key to be exportable.
-                            // Non-exportable keys, such as those on tokens, throw here and fall
-                            // through to the direct call below.
-                            csp.FromXmlString(x509.PrivateKey.ToXmlString(true));
-                            byte[] signBuffer = csp.SignHash(dataToSignBytes, CryptoConfig.MapNameToOID(ToolsNS.Tools.GetHashAlgorithm(ToolsNS.Tools.ModeUtilisationAlgo.Signature)));
-                            string strCert = Convert.ToBase64String(dataToSignBytes);
+                            using (RSACryptoServiceProvider csp = new RSACryptoServiceProvider())
+                            {
+                                // Copying the key through XML needs the private key to be exportable.
+                                // Non-exportable keys, such as those on tokens, throw here and fall
+                                // through to the direct call below.
+                                csp.FromXmlString(x509.PrivateKey.ToXmlString(true));
+                                byte[] signBuffer = csp.SignHash(dataToSignBytes, CryptoConfig.MapNameToOID(ToolsNS.Tools.GetHashAlgorithm(ToolsNS.Tools.ModeUtilisationAlgo.Signature)));
+                                string strCert = Convert.ToBase64String(dataToSignBytes);
 
-                            //Base64SignatureValue ext
-                            return Convert.ToBase64String(signBuffer);
+                                //Base64SignatureValue ext
+                                return Convert.ToBase64String(signBuffer);
+                            }
                         }
                         catch(Exception ex)
                         {
