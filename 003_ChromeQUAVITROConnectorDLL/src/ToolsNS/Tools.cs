@@ -308,7 +308,10 @@ namespace ToolsNS
                 stream.Seek(0, SeekOrigin.Begin);
                 RealData = new StreamReader(stream, System.Text.Encoding.UTF8).ReadToEnd();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                LogHelper.Error("Erreur lors de la sérialisation XML : " + ex.Message + ex.StackTrace);
+            }
             finally
             {
                 sww.Close();
