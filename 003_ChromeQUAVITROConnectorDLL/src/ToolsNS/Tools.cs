@@ -367,7 +367,9 @@ namespace ToolsNS
             if (masterKey == null)
                 return false;
 
-            string[] keyNames = masterKey.GetSubKeyNames();
+            string[] keyNames;
+            using (masterKey)
+                keyNames = masterKey.GetSubKeyNames();
 
             foreach (string value in keyNames)
             {
@@ -407,8 +409,9 @@ namespace ToolsNS
 
             // A value that exists but converts to an empty string counts as absent. An empty
             // valueName reads the key's default value.
-            if (masterKey.GetValue(valueName) == null || string.IsNullOrEmpty(masterKey.GetValue(valueName).ToString()))
-                return false;
+            using (masterKey)
+                if (masterKey.GetValue(valueName) == null || string.IsNullOrEmpty(masterKey.GetValue(valueName).ToString()))
+                    return false;
 
             return true;
         }
