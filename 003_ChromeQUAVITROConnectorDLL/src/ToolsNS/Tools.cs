@@ -75,13 +75,13 @@ namespace ToolsNS
             // Signing never uses SHA512. Digests keep it.
             if (modeUtilisationAlgo.Equals(ModeUtilisationAlgo.Signature))
             {
-                // Si SHA512, on utilise SHA256
+                // Si SHA512, on utilise SHA256, sans toucher au réglage partagé
                 if (Algorithme.Equals("SHA512"))
-                    Algorithme = "SHA256";
+                    return "SHA256";
             }
 
-            // The normalised name is written back to shared state. After a Signature call, a
-            // configured SHA512 is stored as SHA256, so later digests also use SHA256.
+            // The normalised name is written back to shared state. A Signature call leaves a
+            // configured SHA512 as it is there, so later digests still use SHA512.
             ChromeQUAVITROConnector.QUAVITROHelper.HashAlgorithm = Algorithme;
             return Algorithme;
         }
