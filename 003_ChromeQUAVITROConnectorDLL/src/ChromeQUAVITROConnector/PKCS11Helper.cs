@@ -709,17 +709,11 @@ namespace ChromeQUAVITROConnector
                                         switch (hashOID)
                                         {
                                             case "SHA1":
-                                                // Un hash (32 octets pour IsHashValue) est signé tel quel dans son DigestInfo SHA256 : CKM_RSA_PKCS
+                                                // Un hash (32 octets pour IsHashValue) est signé tel quel dans son DigestInfo SHA256 : CKM_RSA_PKCS, comme pour SHA256
                                                 if (QUAVITROHelper.SignHash)
-                                                {
-                                                    LogHelper.Debug("Mécanisme de signature utilisé = CKM_RSA_PKCS");
-                                                    mechanism = new Mechanism(CKM.CKM_RSA_PKCS);
-                                                }
-                                                else
-                                                {
-                                                    LogHelper.Debug("Mécanisme de signature utilisé = CKM_SHA1_RSA_PKCS");
-                                                    mechanism = new Mechanism(CKM.CKM_SHA1_RSA_PKCS);
-                                                }
+                                                    goto case "SHA256";
+                                                LogHelper.Debug("Mécanisme de signature utilisé = CKM_SHA1_RSA_PKCS");
+                                                mechanism = new Mechanism(CKM.CKM_SHA1_RSA_PKCS);
                                                 break;
                                             case "SHA256":
                                                 // On utilise CKM_RSA_PKCS si on cherche à signer un hash. 
