@@ -119,28 +119,28 @@ namespace com.evvirio.prosigner.mw.api
             }
             else
             {
-                Slot tmpSlot = null;
+                Slot candidateSlot = null;
                 bool done = false;
                 bool end = false;
-                String tmp = null;
+                String candidateLabel = null;
 
                 while (slotsEnumerator.MoveNext() && !done && !end)
                 {
-                    tmpSlot = (Slot)slotsEnumerator.Current;
+                    candidateSlot = (Slot)slotsEnumerator.Current;
                     try
                     {
-                        tmp = tmpSlot.GetTokenInfo().Label;
+                        candidateLabel = candidateSlot.GetTokenInfo().Label;
                     }
                     catch
                     {
-                        tmp = null;
+                        candidateLabel = null;
                         // A slot whose token info cannot be read ends the search, and later slots
                         // are not checked.
                         end = true;
                     }
 
                     // The match ignores case, and the first matching slot wins.
-                    if (tmp != null && userName.ToLower().Equals(tmp.ToLower()))
+                    if (candidateLabel != null && userName.ToLower().Equals(candidateLabel.ToLower()))
                     {
                         done = true;
                     }
@@ -149,8 +149,8 @@ namespace com.evvirio.prosigner.mw.api
 
                 if (done == true)
                 {
-                    slot = tmpSlot;
-                    tokenLabel = tmp;
+                    slot = candidateSlot;
+                    tokenLabel = candidateLabel;
                     LoggerAccess.getLogger().log("Slot was found for user: " + userName);
                     try
                     {
