@@ -126,7 +126,7 @@ namespace com.evvirio.prosigner.mw.api
 
                 while (slotsEnumerator.MoveNext() && !done && !end)
                 {
-                    candidateSlot = (Slot)slotsEnumerator.Current;
+                    candidateSlot = slotsEnumerator.Current;
                     try
                     {
                         candidateLabel = candidateSlot.GetTokenInfo().Label;
