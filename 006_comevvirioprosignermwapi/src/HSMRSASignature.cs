@@ -28,8 +28,7 @@ namespace com.evvirio.prosigner.mw.api
             
             if (rawCert != null)
             {
-                X509Certificate cert = CertUtils.ToBouncyCastleObject(rawCert);
-                return cert;
+                return CertUtils.ToBouncyCastleObject(rawCert);
 
             }
             else
