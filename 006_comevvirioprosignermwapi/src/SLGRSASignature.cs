@@ -69,8 +69,8 @@ namespace com.evvirio.prosigner.mw.api
             objectAttributes.Add(new ObjectAttribute(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509));
             objectAttributes.Add(new ObjectAttribute(CKA.CKA_LABEL, label));
 
-            List<CKA> extractableAttribues = new List<CKA>();
-            extractableAttribues.Add(CKA.CKA_VALUE);
+            List<CKA> extractableAttributes = new List<CKA>();
+            extractableAttributes.Add(CKA.CKA_VALUE);
 
 
             List<ObjectHandle> certificateHandles = session.FindAllObjects(objectAttributes);
@@ -78,7 +78,7 @@ namespace com.evvirio.prosigner.mw.api
             foreach (ObjectHandle certificateHandle in certificateHandles)
             {
                 // Only CKA_VALUE is requested, so attributes[0] holds the DER-encoded certificate.
-                List<ObjectAttribute> attributes = session.GetAttributeValue(certificateHandle, extractableAttribues);
+                List<ObjectAttribute> attributes = session.GetAttributeValue(certificateHandle, extractableAttributes);
                     result.Add(attributes[0].GetValueAsByteArray());
             }
 
@@ -117,15 +117,15 @@ namespace com.evvirio.prosigner.mw.api
             objectAttributes.Add(new ObjectAttribute(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509));
             
 
-            List<CKA> extractableAttribues = new List<CKA>();
-            extractableAttribues.Add(CKA.CKA_VALUE);
+            List<CKA> extractableAttributes = new List<CKA>();
+            extractableAttributes.Add(CKA.CKA_VALUE);
 
 
             List<ObjectHandle> certificateHandles = session.FindAllObjects(objectAttributes);
 
             foreach (ObjectHandle certificateHandle in certificateHandles)
             {
-                List<ObjectAttribute> attributes = session.GetAttributeValue(certificateHandle, extractableAttribues);
+                List<ObjectAttribute> attributes = session.GetAttributeValue(certificateHandle, extractableAttributes);
                 result.Add(attributes[0].GetValueAsByteArray());
             }
 
