@@ -125,8 +125,8 @@ namespace ChromeQUAVITROConnector.Forms
 				selectedRow = dataGridView1.Rows[e.RowIndex];
 
 				// Je récupère la chaine X509Certificat
-				string imgBase64 = Convert.ToString(selectedRow.Cells["x509Certificat"].Value);
-				QUAVITROHelper.X509Cert = imgBase64;
+				string certificatBase64 = Convert.ToString(selectedRow.Cells["x509Certificat"].Value);
+				QUAVITROHelper.X509Cert = certificatBase64;
 
 				// selection du certificat
 				string returnMessage = string.Empty;
@@ -136,7 +136,7 @@ namespace ChromeQUAVITROConnector.Forms
 				Cert CertObject = null;
 				foreach (Cert c in certObjects)
 				{
-					if (c.RawData.Equals(imgBase64))
+					if (c.RawData.Equals(certificatBase64))
 					{
 						CertObject = c;
 						break;
@@ -222,12 +222,12 @@ namespace ChromeQUAVITROConnector.Forms
 			{
 				DataGridViewRow dgvr = (DataGridViewRow)e.Argument;
 				string nomCertificat = Convert.ToString(dgvr.Cells["CertificateName"].Value);
-				string imgBase64 = Convert.ToString(dgvr.Cells["x509Certificat"].Value);
+				string certificatBase64 = Convert.ToString(dgvr.Cells["x509Certificat"].Value);
 				string LabelMode = Convert.ToString(dgvr.Cells["ModeCAPIPKCS11"].Value);
 
 				LogHelper.Info("Certificat utilisé pour l'authentification : " + nomCertificat);
 
-				QUAVITROHelper.X509Cert = imgBase64;
+				QUAVITROHelper.X509Cert = certificatBase64;
 				X509Certificate2 cert = new X509Certificate2(Convert.FromBase64String(QUAVITROHelper.X509Cert));
 				// SerialNumber is a hex string; HexToDec converts it for the signed object.
 				QUAVITROHelper.FilterSerial = cert.SerialNumber;
@@ -241,7 +241,7 @@ namespace ChromeQUAVITROConnector.Forms
 				Cert CertObject = null;
 				foreach (Cert c in certObjects)
 				{
-					if (c.RawData.Equals(imgBase64))
+					if (c.RawData.Equals(certificatBase64))
 					{
 						CertObject = c;
 						break;
