@@ -185,8 +185,8 @@ namespace ChromeQUAVITROConnector.Forms
         {
             string xhtml_debut = "<html>\n<head>\n<style>\ntable {\n\tborder-collapse:collapse\n}\nb\n{\n\tfont-family: Arial, 'Helvetica Neue', Helvetica, sans-serif;\n\tfont-size: 12px;\n\t\n}\nfont\n{\n\tfont-family: Arial, 'Helvetica Neue', Helvetica, sans-serif;\n\tfont-size: 12px;\n}\n</style>\n</head>\n<body>";
             string xhtml_fin = "</body></html>";
-            string value = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(QUAVITROHelper.DataHtmlB64.Replace("\\n", "")));
-            return xhtml_debut + value + xhtml_fin;
+            string datahtml = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(QUAVITROHelper.DataHtmlB64.Replace("\\n", "")));
+            return xhtml_debut + datahtml + xhtml_fin;
         }
         /// <summary>
         /// Returns false on any failure, including no matching certificate, because the throw below
@@ -196,13 +196,13 @@ namespace ChromeQUAVITROConnector.Forms
         {
             try
             {
-                string text = "";
-                List<Cert> certificateFromSerialNumber = CertHelper.GetCertificateFromSerialNumber(QUAVITROHelper.FilterSerial, ref text);
+                string errorMsg = "";
+                List<Cert> certificateFromSerialNumber = CertHelper.GetCertificateFromSerialNumber(QUAVITROHelper.FilterSerial, ref errorMsg);
                 if (certificateFromSerialNumber == null || certificateFromSerialNumber.Count == 0)
                 {
-                    if (!string.IsNullOrEmpty(text))
+                    if (!string.IsNullOrEmpty(errorMsg))
                     {
-                        LogHelper.Error("Erreur lors du listage de certificats avec le numéro de série " + QUAVITROHelper.FilterSerial + " : " + text);
+                        LogHelper.Error("Erreur lors du listage de certificats avec le numéro de série " + QUAVITROHelper.FilterSerial + " : " + errorMsg);
                     }
                     throw new Exception(MessagesRetour.ERR_05_CERTIFICATE_NOT_FOUND);
                 }
@@ -371,8 +371,8 @@ namespace ChromeQUAVITROConnector.Forms
             try
             {
                 this.bgwSign.ReportProgress(0, "Génération de la signature ...");
-                string text = "";
-                List<Cert> allCertificates = CertHelper.GetAllCertificates(ref text);
+                string errorMsg = "";
+                List<Cert> allCertificates = CertHelper.GetAllCertificates(ref errorMsg);
                 X509Certificate2 x509Certificate = new X509Certificate2(Convert.FromBase64String(QUAVITROHelper.X509Cert));
                 // FilterSerial becomes the chosen certificate's hex serial, which HexToDec
                 // converts for the response.
@@ -390,16 +390,16 @@ namespace ChromeQUAVITROConnector.Forms
                 daldeRexResponse.CalculerHashXades();
                 // Cleared so an error text from the certificate listing is not taken for a signing
                 // error.
-                text = "";
+                errorMsg = "";
                 // Stays Standard unless the matching store entry is Advanced or Admin, and when no
                 // entry matches.
                 DaldeRexResponse.EnumMode enumMode = DaldeRexResponse.EnumMode.Standard;
                 Cert cert = null;
-                foreach (Cert cert2 in allCertificates)
+                foreach (Cert c in allCertificates)
                 {
-                    if (cert2.RawData.Equals(QUAVITROHelper.X509Cert))
+                    if (c.RawData.Equals(QUAVITROHelper.X509Cert))
                     {
-                        cert = cert2;
+                        cert = c;
                         break;
                     }
                 }
@@ -413,28 +413,28 @@ namespace ChromeQUAVITROConnector.Forms
                         break;
                 }
                 this.bgwSign.ReportProgress(0, "Signature en cours ...");
-                daldeRexResponse.SignerSignedInfo(enumMode, ref text, "");
+                daldeRexResponse.SignerSignedInfo(enumMode, ref errorMsg, "");
                 // Error text is matched case-insensitively: "annulée" or "cancelled" maps to
                 // ERR_11, a missing key set to ERR_05, anything else to ERR_01.
-                if (!string.IsNullOrEmpty(text))
+                if (!string.IsNullOrEmpty(errorMsg))
                 {
-                    LogHelper.Error("Erreur lors de la signature de la partie SignedInfo Xades : " + text);
-                    if (text.ToLower().Contains("annulée") || text.ToLower().Contains("cancelled"))
+                    LogHelper.Error("Erreur lors de la signature de la partie SignedInfo Xades : " + errorMsg);
+                    if (errorMsg.ToLower().Contains("annulée") || errorMsg.ToLower().Contains("cancelled"))
                     {
                         throw new Exception(MessagesRetour.ERR_11_ACTION_ANNULEE_PAR_UTILISATEUR);
                     }
-                    if (text.ToLower().Contains("le jeu de clés n'existe pas"))
+                    if (errorMsg.ToLower().Contains("le jeu de clés n'existe pas"))
                     {
                         throw new Exception(MessagesRetour.ERR_05_CERTIFICATE_NOT_FOUND);
                     }
                     throw new Exception(MessagesRetour.ERR_01_INTERNE);
                 }
-                daldeRexResponse.SignerDataUtil(enumMode, ref text);
+                daldeRexResponse.SignerDataUtil(enumMode, ref errorMsg);
                 // This step maps no cancellation text; only a missing key set is singled out.
-                if (!string.IsNullOrEmpty(text))
+                if (!string.IsNullOrEmpty(errorMsg))
                 {
-                    LogHelper.Error("Erreur lors de la signature de la donnée utile : " + text);
-                    if (text.ToLower().Contains("le jeu de clés n'existe pas"))
+                    LogHelper.Error("Erreur lors de la signature de la donnée utile : " + errorMsg);
+                    if (errorMsg.ToLower().Contains("le jeu de clés n'existe pas"))
                     {
                         throw new Exception(MessagesRetour.ERR_05_CERTIFICATE_NOT_FOUND);
                     }
@@ -468,18 +468,18 @@ namespace ChromeQUAVITROConnector.Forms
         {
             this.lblProgression.Text = "";
             this.progressBar1.Visible = false;
-            string text = e.Result.ToString();
+            string result = e.Result.ToString();
             if (e.Result.ToString().StartsWith("ERR:"))
             {
                 // Strips the 4-character "ERR:" prefix; "ERR:abc" yields "abc".
-                string value = text.Substring(4);
-                LogHelper.Error("Erreur lors de la signature : " + value);
-                base.Tag = value;
+                string errorMessage = result.Substring(4);
+                LogHelper.Error("Erreur lors de la signature : " + errorMessage);
+                base.Tag = errorMessage;
                 QUAVITROHelper.Statut = "KO";
                 base.DialogResult = System.Windows.Forms.DialogResult.Abort;
                 return;
             }
-            base.Tag = text;
+            base.Tag = result;
             base.DialogResult = System.Windows.Forms.DialogResult.OK;
         }
         protected override void Dispose(bool disposing)
