@@ -336,8 +336,7 @@ namespace ChromeQUAVITROConnector.Forms
                     HtmlPanel removeHtmlPanel = null;
                     foreach (var control in panel2.Controls)
                     {
-                        Type t = control.GetType();
-                        if (t == typeof(HtmlPanel))
+                        if (control.GetType() == typeof(HtmlPanel))
                         {
                             removeHtmlPanel = (HtmlPanel)control;
                             break;
@@ -360,8 +359,7 @@ namespace ChromeQUAVITROConnector.Forms
                     // An existing WebBrowser in panel2 is reused rather than stacking another one.
                     foreach (var control in panel2.Controls)
                     {
-                        Type t = control.GetType();
-                        if (t == typeof(WebBrowser))
+                        if (control.GetType() == typeof(WebBrowser))
                         {
                             WebBrowser wb =(WebBrowser) control;
                             wb.Navigate("about:blank");
@@ -972,14 +970,12 @@ namespace ChromeQUAVITROConnector.Forms
                 {
                     LogHelper.Info("ModeDaldeRexResponse = QUAVITRO");
 
-                    string phrase = String.Empty;
                     using (SHA256Managed sha256Block = new SHA256Managed())
                     {
                         // SHA-256 always yields 32 bytes, so the stored value is 44 Base64
                         // characters ending in one '='.
-                        phrase = Convert.ToBase64String(sha256Block.ComputeHash(Convert.FromBase64String(QUAVITROHelper.DataHtmlB64)));
+                        dataHtml = Convert.ToBase64String(sha256Block.ComputeHash(Convert.FromBase64String(QUAVITROHelper.DataHtmlB64)));
                     }
-                    dataHtml = phrase;
                 }
 
                 DaldeRexResponse daldeRexResponse = new DaldeRexResponse()
