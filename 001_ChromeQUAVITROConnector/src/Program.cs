@@ -27,7 +27,7 @@ namespace ChromeQUAVITROConnector
 { 
     class Program
     {
-        private static System.Timers.Timer t = null;
+        private static System.Timers.Timer timer = null;
         public static string VersionExecutable = "1.0.0.70";
 
         [STAThread]
@@ -44,8 +44,8 @@ namespace ChromeQUAVITROConnector
                 var runningPlatform = PlatformHelper.RunningPlatform();
                 string output = Environment.OSVersion.VersionString;
                 LogHelper.Info("Version OS = " + output);
-                t = new System.Timers.Timer();
-                t.Interval = 30 * 60 * 1000; // 30 minutes ;
+                timer = new System.Timers.Timer();
+                timer.Interval = 30 * 60 * 1000; // 30 minutes ;
 
                 switch (runningPlatform)
                 {
@@ -54,9 +54,9 @@ namespace ChromeQUAVITROConnector
                             LogHelper.Debug("Plateforme de type Windows");
                             QUAVITROHelper.ListeDLL = @"C:\Windows\System32\eToken.dll;C:\Program Files\Gemalto\Classic Client\BIN\GCLIB.DLL;C:\Program Files (x86)\Gemalto\Classic Client\BIN\GCLIB.DLL;C:\WINDOWS\system32\CnfPkcs11v220.dll;C:\WINDOWS\system32\CnfPkcs11v220.x64.dll;C:\Program Files\3SkeyInstall\PDITokenInstall\lib\eToken.dll;C:\Program Files\3skey\Safenet\pdi\eToken.dll;C:\Program Files\Swift\Swift Token Client 2.0\PDITokenInstall\lib\eToken.dll;C:\Program Files (x86)\Sagem Securite\MorphoSmart Drivers\UsbSagMso_x64.sys;C:\Program Files (x86)\Gemalto\IDGo 800 PKCS#11\IDPrimePKCS11.dll;C:\Program Files\Gemalto\IDGo 800 PKCS#11\IDPrimePKCS11.dll ";
 
-                            t.Enabled = true;
-                            t.Elapsed += new ElapsedEventHandler(OnTimedEvent);
-                            t.Start();
+                            timer.Enabled = true;
+                            timer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
+                            timer.Start();
                         }
                         break;
                     case Platform.Mac:
@@ -738,15 +738,15 @@ namespace ChromeQUAVITROConnector
                         QUAVITROHelper.DureeTimeout = (data[JsonInputs.dureeTimeout]).ToString();
                         if (QUAVITROHelper.DureeTimeout.Equals("0"))
                         {
-                            t.Stop();
+                            timer.Stop();
                         }
                         else
                         {
-                            t.Interval = (double)(Convert.ToInt32(QUAVITROHelper.DureeTimeout));
-                            t.Stop();
-                            t.Enabled = true;
-                            t.Elapsed += new ElapsedEventHandler(OnTimedEvent);
-                            t.Start();
+                            timer.Interval = Convert.ToInt32(QUAVITROHelper.DureeTimeout);
+                            timer.Stop();
+                            timer.Enabled = true;
+                            timer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
+                            timer.Start();
                         }
 
                     }
@@ -1441,7 +1441,7 @@ namespace ChromeQUAVITROConnector
         private static void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
             LogHelper.Info("Timer écoulé, fin du programme");
-            t.Stop();
+            timer.Stop();
             OpenStandardStreamOut(MessagesRetour.ERR_13_TIMEOUT_EXPIRED);
         }
 
