@@ -762,7 +762,7 @@ namespace ChromeQUAVITROConnector
                     OpenStandardStreamOut(MessagesRetour.ERR_01_INTERNE);
                 }
 
-                string labels = string.Empty;
+                string dossierEditeur = string.Empty;
                 string path = string.Empty;
                 string shortcutName = string.Empty;
                 switch (enumAction)
@@ -786,14 +786,14 @@ namespace ChromeQUAVITROConnector
                         OpenStandardStreamOut(MessagesRetour.OK_01_CONNEXION_EXE_REUSSIE);
                         break;
                     case EnumActions.UpdateApp:
-                        labels = "Turbo S.A";
+                        dossierEditeur = "Turbo S.A";
                         shortcutName = "Connecteur de sécurité Suite Entreprise.COM";
-                        path = (Environment.GetFolderPath(Environment.SpecialFolder.Programs)) + "\\" + labels + "\\" + shortcutName + ".appref-ms";
+                        path = (Environment.GetFolderPath(Environment.SpecialFolder.Programs)) + "\\" + dossierEditeur + "\\" + shortcutName + ".appref-ms";
                         if (!File.Exists(path))
                         {
-                            labels = "Turbo S.A";
+                            dossierEditeur = "Turbo S.A";
                             shortcutName = "Connecteur Chrome pour Suite Entreprise.COM";
-                            path = (Environment.GetFolderPath(Environment.SpecialFolder.Programs)) + "\\" + labels + "\\" + shortcutName + ".appref-ms";
+                            path = (Environment.GetFolderPath(Environment.SpecialFolder.Programs)) + "\\" + dossierEditeur + "\\" + shortcutName + ".appref-ms";
                         }
                         if (!File.Exists(path))
                         {
@@ -1007,9 +1007,9 @@ namespace ChromeQUAVITROConnector
                             if (PlatformHelper.RunningPlatform() == Platform.Windows)
                             {
                                 LogHelper.Info("versionInExtension (" + QUAVITROHelper.versionInExtension + ") et version de l'exécutable (" + VersionExecutable + ") différentes, mise à jour de l'exécutable");
-                                labels = "Turbo S.A";
+                                dossierEditeur = "Turbo S.A";
                                 shortcutName = "Connecteur de sécurité Suite Entreprise.COM";
-                                path = (Environment.GetFolderPath(Environment.SpecialFolder.Programs)) + "\\" + labels + "\\" + shortcutName + ".appref-ms";
+                                path = (Environment.GetFolderPath(Environment.SpecialFolder.Programs)) + "\\" + dossierEditeur + "\\" + shortcutName + ".appref-ms";
                                 if (!File.Exists(path))
                                 {
                                     path = (Environment.GetFolderPath(Environment.SpecialFolder.Programs)) + "\\" + shortcutName + "\\" + shortcutName + ".appref-ms";
@@ -1017,9 +1017,9 @@ namespace ChromeQUAVITROConnector
                                 LogHelper.Info("shortcutName = " + path);
                                 if (!File.Exists(path))
                                 {
-                                    labels = "Turbo S.A";
+                                    dossierEditeur = "Turbo S.A";
                                     shortcutName = "Connecteur Chrome pour Suite Entreprise.COM";
-                                    path = (Environment.GetFolderPath(Environment.SpecialFolder.Programs)) + "\\" + labels + "\\" + shortcutName + ".appref-ms";
+                                    path = (Environment.GetFolderPath(Environment.SpecialFolder.Programs)) + "\\" + dossierEditeur + "\\" + shortcutName + ".appref-ms";
                                     if (!File.Exists(path))
                                     {
                                         path = (Environment.GetFolderPath(Environment.SpecialFolder.Programs)) + "\\" + shortcutName + "\\" + shortcutName + ".appref-ms";
