@@ -42,8 +42,8 @@ namespace ChromeQUAVITROConnector
                 QUAVITROHelper.TypeExecutable = QUAVITROHelper.EnumTypeExecutable.SIGNATURE_AVEC_CONTRAINTE_SERVICE;
 
                 var runningPlatform = PlatformHelper.RunningPlatform();
-                string output = Environment.OSVersion.VersionString;
-                LogHelper.Info("Version OS = " + output);
+                string versionOS = Environment.OSVersion.VersionString;
+                LogHelper.Info("Version OS = " + versionOS);
                 timer = new System.Timers.Timer();
                 timer.Interval = 30 * 60 * 1000; // 30 minutes ;
 
@@ -92,8 +92,8 @@ namespace ChromeQUAVITROConnector
                 while (OpenStandardStreamIn() != null || OpenStandardStreamIn() != "")
                 {
                     string input = OpenStandardStreamIn();
-                    string output2 = "L'executable a reçu : " + input;
-                    OpenStandardStreamOut(output2);
+                    string reponse = "L'executable a reçu : " + input;
+                    OpenStandardStreamOut(reponse);
 
                 }
 
