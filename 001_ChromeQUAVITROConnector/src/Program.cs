@@ -1403,7 +1403,7 @@ namespace ChromeQUAVITROConnector
             string decryptedContent = string.Empty;
             try
             {
-                string rsaPrivateKey = "<RSAKeyValue><Modulus>5P1Oliwnu63T3eZxgJkO6uGifv2VunKAy3iJs7WtOGWwFzWCUoiibcLzqZTULbnpiwaacrmsDodI+gRepVrmkKTRATZvCjeOSiVYXPDcKJLJYeFUNkGV5l07A5UNE8kuxI2pSS6eHEqq58F3+RQg8qhLuz55+PqPzlZfZrgjAQU=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+                string rsaPublicKey = "<RSAKeyValue><Modulus>5P1Oliwnu63T3eZxgJkO6uGifv2VunKAy3iJs7WtOGWwFzWCUoiibcLzqZTULbnpiwaacrmsDodI+gRepVrmkKTRATZvCjeOSiVYXPDcKJLJYeFUNkGV5l07A5UNE8kuxI2pSS6eHEqq58F3+RQg8qhLuz55+PqPzlZfZrgjAQU=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
                 var data = (JObject)JsonConvert.DeserializeObject(strInput);
                 var base64Data = Convert.FromBase64String(Convert.ToString(data["text"]));
                 string decodedData = System.Text.Encoding.UTF8.GetString(base64Data);
@@ -1424,7 +1424,7 @@ namespace ChromeQUAVITROConnector
                 string strCheck = decodedData.Replace("<Signature>" + signature + "</Signature>", "");
                 using (RSACryptoServiceProvider rsaCheck = new RSACryptoServiceProvider())
                 {
-                    rsaCheck.FromXmlString(rsaPrivateKey);
+                    rsaCheck.FromXmlString(rsaPublicKey);
                     if (rsaCheck.VerifyData(Encoding.UTF8.GetBytes(strCheck), "SHA256",
                     Convert.FromBase64String(signature)))
                     {
