@@ -9,8 +9,3 @@ public enum Platform
     Mac,
     Android
 }
-
-/// <summary>
-/// FormWebView2 imports this namespace; nothing in it is used.
-/// </summary>
-namespace Compress { }

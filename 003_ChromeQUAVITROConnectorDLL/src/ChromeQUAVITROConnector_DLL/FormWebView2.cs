@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Forms;
 
-using Compress;
 using LogQuavitro;
 
 using Microsoft.Web.WebView2.Core;
