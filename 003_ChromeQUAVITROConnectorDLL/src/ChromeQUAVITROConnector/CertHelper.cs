@@ -35,7 +35,7 @@ namespace ChromeQUAVITROConnector
         /// </summary>
         public static List<Cert> GetAllCertificates(ref string err)
         {
-            bool doThing = true;
+            bool listerPKCS11 = true;
 
             //Si liste déjà chargée on retourne en mémoire
             if(_lstAllCerts != null)
@@ -164,7 +164,7 @@ namespace ChromeQUAVITROConnector
                         {
                             //CAPI OK, on ne fait pas le listage en mode PKCS11
                             LogHelper.Info("Au moins un certificat trouvé en mode CAPI, on retourne la liste");
-                            doThing = false;
+                            listerPKCS11 = false;
                         }
                         else
                         {
@@ -177,7 +177,7 @@ namespace ChromeQUAVITROConnector
                         {
                             //CAPI OK, on ne fait pas le listage en mode PKCS11
                             LogHelper.Info("Au moins un certificat trouvé en mode CAPI, on retourne la liste");
-                            doThing = false;
+                            listerPKCS11 = false;
                         }
                         else
                         {
@@ -187,7 +187,7 @@ namespace ChromeQUAVITROConnector
                 }
 
 
-                if (doThing == true)
+                if (listerPKCS11 == true)
                 {
                     LogHelper.Info("Listage en mode PKCS11");
                     try
