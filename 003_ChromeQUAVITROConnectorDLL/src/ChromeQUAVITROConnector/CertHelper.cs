@@ -148,9 +148,9 @@ namespace ChromeQUAVITROConnector
                                 }
                             }
                         }
-                        catch (Exception eeee)
+                        catch (Exception ex)
                         {
-                            LogHelper.Error("Erreur lors du listage en mode CAPI : " + eeee.Message + eeee.StackTrace);
+                            LogHelper.Error("Erreur lors du listage en mode CAPI : " + ex.Message + ex.StackTrace);
                         }
                     }
                 }
