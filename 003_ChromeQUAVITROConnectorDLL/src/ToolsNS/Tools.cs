@@ -233,11 +233,11 @@ namespace ToolsNS
                 // Takes the first comma-separated part starting with "CN=". Example: "CN=Test,
                 // O=Org" -> "Test". A comma inside the value cuts it short, and only the text up
                 // to a second '=' is kept. No CN part, or null input, gives "".
-                foreach (string truc in FullName.Split(','))
+                foreach (string composant in FullName.Split(','))
                 {
-                    if (truc.Trim().StartsWith("CN="))
+                    if (composant.Trim().StartsWith("CN="))
                     {
-                        CN = truc.Split('=')[1].Trim();
+                        CN = composant.Split('=')[1].Trim();
                         break;
                     }
                 }
