@@ -532,11 +532,11 @@ namespace ChromeQUAVITROConnector
         /// </summary>
         public void CalculerHashXades()
         {
-            string digestValue_Certificate_Str = "";
+            string digestValue_Xades_Str = "";
 
             try
             {
-                string canonizedXadesObject = CanonizeEx(ToString(), this.date_heure, ref digestValue_Certificate_Str);
+                string canonizedXadesObject = CanonizeEx(ToString(), this.date_heure, ref digestValue_Xades_Str);
             }
             catch (Exception ex)
             {
@@ -553,7 +553,7 @@ namespace ChromeQUAVITROConnector
                 throw;
             }
 
-            digestValue_Xades = digestValue_Certificate_Str;
+            digestValue_Xades = digestValue_Xades_Str;
         }
 
         public void SignerDataUtil(EnumMode mode, ref string err)
