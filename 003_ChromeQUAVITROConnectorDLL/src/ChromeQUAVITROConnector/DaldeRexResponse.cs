@@ -150,21 +150,21 @@ namespace ChromeQUAVITROConnector
 
                 #region CONVERSION SERIALNUMBER
                 int i;
-                string sn2;
+                string serialHexa;
                 if (int.TryParse(_SerialNumber, out i))
                 {
-                    sn2 = i.ToString("X");
+                    serialHexa = i.ToString("X");
                 }
                 else
                 {
-                    sn2 = _SerialNumber.ToString();
+                    serialHexa = _SerialNumber.ToString();
                 }
                 #endregion
 
                 string Erreur = "";
                 // En fonction du SerialNumber du certificat, on va aller le chercher dans la liste des certificats (doit normalement y être)
                 // Sinon c'est une erreur qui sera géré à l'appel de SignerDataUtil ou SignerSignedInfo
-                List<Cert> certList = CertHelper.GetCertificateFromSerialNumber(sn2, ref Erreur);
+                List<Cert> certList = CertHelper.GetCertificateFromSerialNumber(serialHexa, ref Erreur);
 
                 if (certList == null || certList.Count == 0)
                 {
@@ -623,20 +623,20 @@ namespace ChromeQUAVITROConnector
 
                         #region CONVERSION SERIALNUMBER
                         int i;
-                        string sn2;
+                        string serialHexa;
                         if (int.TryParse(_SerialNumber, out i))
                         {
-                            sn2 = i.ToString("X");
+                            serialHexa = i.ToString("X");
                         }
                         else
                         {
-                            sn2 = _SerialNumber.ToString();
+                            serialHexa = _SerialNumber.ToString();
                         }
                         #endregion
 
                         foreach (X509Certificate2 cert in certificates)
                         {
-                            if (cert.SerialNumber.ToLower().TrimStart('0').Equals(sn2.ToLower().TrimStart('0')))
+                            if (cert.SerialNumber.ToLower().TrimStart('0').Equals(serialHexa.ToLower().TrimStart('0')))
                             {
                                 byte[] btReturn = null;
                                 try
