@@ -259,7 +259,6 @@ namespace ChromeQUAVITROConnector_DLL.Api
                 // up as an exception on the ClientCredentials access below.
                 GetClientCredentials(ref err);
 
-                string strUrl = string.Format("https://{0}/CSC/GetUrlLoginCSC?Constructeur={1}&CodeChallenge=a&IsPromptLogin=true", this.FQDN_API, this.CSCConstructeur);
                 RestClient client = new RestClient(string.Format("https://{0}/CSC/GetUrlLoginCSC?Constructeur={1}&CodeChallenge=a&IsPromptLogin=true", this.FQDN_API, this.CSCConstructeur));
                 client.Timeout = 60000;
 
