@@ -105,9 +105,7 @@ namespace ChromeQUAVITROConnector_DLL
         {
             try
             {
-                if (Helper.CSCConstructeur != ApiHelper.EnumCSCConstructeur.Certinomis &&
-                    Helper.CSCConstructeur != ApiHelper.EnumCSCConstructeur.Certinomis &&
-                    Helper.CSCConstructeur != ApiHelper.EnumCSCConstructeur.Certinomis)
+                if (Helper.CSCConstructeur != ApiHelper.EnumCSCConstructeur.Certinomis)
                     return;
 
                 if (e == null)
