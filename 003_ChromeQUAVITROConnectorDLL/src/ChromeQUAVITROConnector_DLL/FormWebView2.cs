@@ -111,7 +111,7 @@ namespace ChromeQUAVITROConnector_DLL
                 if (e == null)
                     return;
 
-                string json = null;
+                string body = null;
 
                 Stream s = e.Request.Content;
                 if (s == null)
@@ -121,22 +121,22 @@ namespace ChromeQUAVITROConnector_DLL
                 {
                     s.CopyTo(ms);
                     ms.Position = 0;
-                    json = Encoding.UTF8.GetString(ms.ToArray());
+                    body = Encoding.UTF8.GetString(ms.ToArray());
                 }
 
 
-                if (string.IsNullOrEmpty(json) || !json.Contains("username"))
+                if (string.IsNullOrEmpty(body) || !body.Contains("username"))
                     return;
 
                 string numtel = string.Empty;
-                string[] tokens = json.Split('&');
+                string[] tokens = body.Split('&');
 
                 foreach (string token in tokens)
                 {
-                    string[] t1 = token.Split('=');
-                    if (t1[0].Equals("username") && !string.IsNullOrEmpty(t1[1]))
+                    string[] keyValue = token.Split('=');
+                    if (keyValue[0].Equals("username") && !string.IsNullOrEmpty(keyValue[1]))
                     {
-                        numtel = t1[1];
+                        numtel = keyValue[1];
                         break;
                     }
                 }
