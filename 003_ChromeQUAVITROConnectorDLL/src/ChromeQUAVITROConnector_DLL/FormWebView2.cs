@@ -205,14 +205,14 @@ namespace ChromeQUAVITROConnector_DLL
                 var uri = new Uri(e.Uri);
                 var query = HttpUtility.ParseQueryString(uri.Query);
 
-                var source = query.Get("code");
+                var code = query.Get("code");
 
-                if (!string.IsNullOrEmpty(source) && uri.Host.Equals("extensions.torreto.example"))
+                if (!string.IsNullOrEmpty(code) && uri.Host.Equals("extensions.torreto.example"))
                 {
 
                     MajStep("Récupération des certificats");
 
-                    AuthCode = source;
+                    AuthCode = code;
                     
                     string err = string.Empty;
                     // The verifier sent here is the one PKCEHelper.Init stored next to its
