@@ -159,9 +159,9 @@ namespace ChromeQUAVITROConnector_DLL
             }
         }
 
-        private void MajStep(string v)
+        private void MajStep(string step)
         {
-            Step = v;
+            Step = step;
             // The label always shows the step text followed by "...".
             lblP.Text = Step + "...";
         }
