@@ -191,18 +191,18 @@ namespace ChromeQUAVITROConnector
                                     attributesToLoad.Add(CKA.CKA_VALUE);
                                     List<ObjectAttribute> attributes = session.GetAttributeValue(certObjectHandle, attributesToLoad);
 
-                                    TokenFlags result = tokenInfo.TokenFlags;
+                                    TokenFlags tokenFlags = tokenInfo.TokenFlags;
 
                                     // The attempt count comes from token flags, not from a
                                     // counter: user-count-low gives 2, user final try gives 1, user
                                     // locked gives 0, otherwise 3. Swift-labelled or SafeNet
                                     // tokens with the user-locked flag are still reported as 3.
                                     int nbTentativesRestantes = 3;
-                                    if (result.UserPinCountLow)
+                                    if (tokenFlags.UserPinCountLow)
                                         nbTentativesRestantes = 2;
-                                    else if (result.UserPinFinalTry)
+                                    else if (tokenFlags.UserPinFinalTry)
                                         nbTentativesRestantes = 1;
-                                    else if (result.UserPinLocked)
+                                    else if (tokenFlags.UserPinLocked)
                                     {
                                         // Label and ManufacturerId are compared in lower case, so
                                         // matching ignores case.
@@ -1027,14 +1027,14 @@ namespace ChromeQUAVITROConnector
                             // used.
                             session.GetAttributeValue(certObjectHandle, attributesToLoad);
 
-                            TokenFlags result = tokenInfo.TokenFlags;
+                            TokenFlags tokenFlags = tokenInfo.TokenFlags;
 
                             nbTentativesRestantes = 3;
-                            if (result.UserPinCountLow)
+                            if (tokenFlags.UserPinCountLow)
                                 nbTentativesRestantes = 2;
-                            else if (result.UserPinFinalTry)
+                            else if (tokenFlags.UserPinFinalTry)
                                 nbTentativesRestantes = 1;
-                            else if (result.UserPinLocked)
+                            else if (tokenFlags.UserPinLocked)
                                 nbTentativesRestantes = 0;
                             else
                                 nbTentativesRestantes = 3;
