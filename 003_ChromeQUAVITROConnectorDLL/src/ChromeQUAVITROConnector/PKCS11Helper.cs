@@ -550,17 +550,17 @@ namespace ChromeQUAVITROConnector
                 ListerCertificatsPKCS11_X509();
 
                 // On itère sur la liste des DLLs pour trouver la bonne
-                foreach (string str in QUAVITROHelper.ListeDLL.Split(';'))
+                foreach (string path in QUAVITROHelper.ListeDLL.Split(';'))
                 {
                     try
                     {
-                        if (!File.Exists(str))
+                        if (!File.Exists(path))
                             continue;
 
-                        LogHelper.Debug("Tentative avec la DLL " + str + " ...");
+                        LogHelper.Debug("Tentative avec la DLL " + path + " ...");
 
 
-                        pkcs11 = new Pkcs11(str, false);
+                        pkcs11 = new Pkcs11(path, false);
                         slotList = pkcs11.GetSlotList(true);
 
                         LibraryInfo libraryInfo = pkcs11.GetInfo();
