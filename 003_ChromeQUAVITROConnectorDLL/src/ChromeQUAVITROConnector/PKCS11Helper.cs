@@ -769,11 +769,11 @@ namespace ChromeQUAVITROConnector
                                         if (objectList != null)
                                             LogHelper.Debug("Objets trouvés : " + objectList.Count);
 
-                                        ObjectHandle ph = null;
+                                        ObjectHandle privateKeyHandle = null;
 
                                         // On prend la clé privée qui porte le CKA_ID du certificat
                                         LogHelper.Debug("Récupération du handle de la clé privée n°0");
-                                        ph = objectList[0];
+                                        privateKeyHandle = objectList[0];
 
                                         // On fait la signature
                                         LogHelper.Debug("Signature ...");
@@ -791,7 +791,7 @@ namespace ChromeQUAVITROConnector
                                                 LogHelper.Debug("Signature du hash ...");
 
                                                 // Signature du DigestInfo
-                                                signature = session.Sign(mechanism, ph, btToSign);
+                                                signature = session.Sign(mechanism, privateKeyHandle, btToSign);
                                                 LogHelper.Debug("Signature du hash terminée");
                                             }
                                             catch (Exception exsig)
@@ -805,7 +805,7 @@ namespace ChromeQUAVITROConnector
                                             try
                                             {
                                                 LogHelper.Debug("Signature de la donnée ...");
-                                                signature = session.Sign(mechanism, ph, btToSign);
+                                                signature = session.Sign(mechanism, privateKeyHandle, btToSign);
                                                 LogHelper.Debug("Signature de la donnée effectuée");
                                             }
                                             catch (Exception exsig)
