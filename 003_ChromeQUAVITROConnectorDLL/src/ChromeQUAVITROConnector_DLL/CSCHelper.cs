@@ -34,7 +34,7 @@ namespace ChromeQUAVITROConnector_DLL
                 
                 // The request date and a 10-character random value go along with the encrypted
                 // PIN.
-                var p = new CSCInFromTurboSign()
+                var cscInput = new CSCInFromTurboSign()
                 {
                     CodePinChiffre = eCodePin,
                     DateDemande = DateTime.Now,
@@ -43,7 +43,7 @@ namespace ChromeQUAVITROConnector_DLL
 
 
 
-                var result = Helper.GetSignatureActivationData(quavitro.QUAVITROHelper.CloudSignatureData.IdJeton, cert.RawData, p, HashesToSign, ref err);
+                var result = Helper.GetSignatureActivationData(quavitro.QUAVITROHelper.CloudSignatureData.IdJeton, cert.RawData, cscInput, HashesToSign, ref err);
                 if (!string.IsNullOrEmpty(err))
                     throw new Exception(err);
 
