@@ -17,7 +17,7 @@ namespace ChromeQUAVITROConnector
         /// <summary>
         /// At 0, every level including DEBUG is written.
         /// </summary>
-        private static int LogLevel = 0;
+        private static int LogLevel = DEBUG;
 
         public static void Debug(string Content)
         {
