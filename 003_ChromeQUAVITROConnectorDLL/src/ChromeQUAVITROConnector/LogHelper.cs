@@ -47,8 +47,8 @@ namespace ChromeQUAVITROConnector
         {
             try
             {
-                string dir_exe = System.IO.Directory.GetCurrentDirectory();
-                return dir_exe + Path.DirectorySeparatorChar + "log";
+                string dir_courant = System.IO.Directory.GetCurrentDirectory();
+                return dir_courant + Path.DirectorySeparatorChar + "log";
             }
             catch
             {
@@ -60,8 +60,8 @@ namespace ChromeQUAVITROConnector
         {
             try
             {
-                string dir_exe = System.IO.Directory.GetCurrentDirectory();
-                return dir_exe + Path.DirectorySeparatorChar + "log";
+                string dir_courant = System.IO.Directory.GetCurrentDirectory();
+                return dir_courant + Path.DirectorySeparatorChar + "log";
             }
             catch (Exception ex)
             {
