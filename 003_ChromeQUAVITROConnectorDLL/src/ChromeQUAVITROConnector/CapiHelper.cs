@@ -126,7 +126,6 @@ namespace ChromeQUAVITROConnector
                                 // through to the direct call below.
                                 csp.FromXmlString(x509.PrivateKey.ToXmlString(true));
                                 byte[] signBuffer = csp.SignHash(dataToSignBytes, CryptoConfig.MapNameToOID(ToolsNS.Tools.GetHashAlgorithm(ToolsNS.Tools.ModeUtilisationAlgo.Signature)));
-                                string strCert = Convert.ToBase64String(dataToSignBytes);
 
                                 //Base64SignatureValue ext
                                 return Convert.ToBase64String(signBuffer);
