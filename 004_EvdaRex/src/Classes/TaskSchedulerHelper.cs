@@ -5,7 +5,7 @@ namespace EvdaRex.Classes
     /// <summary>
     /// Registers tasks in the root folder of the local Task Scheduler.
     /// </summary>
-    public class TaskSchedgulerHelper
+    public class TaskSchedulerHelper
     {
         public static void CreateDailyTask(string TaskName, string TaskDescription, string ExePath)
         {
