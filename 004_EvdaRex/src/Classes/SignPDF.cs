@@ -20,7 +20,6 @@ using System.Security.Principal;
 using Microsoft.Win32;
 using IxraLin.Utils;
 using GemCard;
-using ReadCertificate.Classes;
 using Microsoft.Win32.TaskScheduler;
 
 using Newtonsoft.Json;
