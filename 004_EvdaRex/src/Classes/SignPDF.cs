@@ -1484,7 +1484,7 @@ namespace EvdaRex.Classes
         /// "C:\IxraLin" + i, for example C:\IxraLin2 for i=2. The process results are not
         /// checked, and the method returns true.
         /// </summary>
-        private static bool SignPDFUsingIxraLinActionWithManayCards(ref string process, ref string arguments, string source)
+        private static bool SignPDFUsingIxraLinActionWithManyCards(ref string process, ref string arguments, string source)
         {
             Settings settings = Settings.LoadSettings();
             if (settings.NumberOfSignatures <= 0)
