@@ -240,9 +240,9 @@ namespace EvdaRex.Classes
             string process = string.Empty;
             string arguments = string.Empty;
             int numberOfFiles = 0;
-            int onPageFiles = int.Parse(settings.Delay);
-            int onPageFilesAfter = int.Parse(settings.After);
-            int onPagecounter = 0;
+            int delaySeconds = int.Parse(settings.Delay);
+            int delayAfter = int.Parse(settings.After);
+            int signedSinceDelay = 0;
             bool sendResult = false;
             bool sendSignedDocuments = bool.Parse(settings.SendSignedDocuments);
             List<string> emails;
@@ -381,11 +381,11 @@ namespace EvdaRex.Classes
                                     // Throttle: after After successful signings the loop sleeps
                                     // Delay seconds and resets the count. For example, Delay=5 and
                                     // After=10 pause 5 s after every 10 signed files.
-                                    if (onPageFiles > 0)
-                                        if (onPagecounter >= onPageFilesAfter)
+                                    if (delaySeconds > 0)
+                                        if (signedSinceDelay >= delayAfter)
                                         {
-                                            onPagecounter = 0;
-                                            Thread.Sleep(onPageFiles * 1000);
+                                            signedSinceDelay = 0;
+                                            Thread.Sleep(delaySeconds * 1000);
                                         }
 
                                     if (settings.ShowGUI)
@@ -485,7 +485,7 @@ namespace EvdaRex.Classes
                                             if (settings.ShowGUI)
                                                 if (settings.StatisticsShowForm)
                                                     frmStatistics.AddSigned();
-                                            onPagecounter++;
+                                            signedSinceDelay++;
                                         }
                                     }
 
@@ -686,9 +686,9 @@ namespace EvdaRex.Classes
             string target = string.Empty;
             string fileContent = string.Empty;
             int numberOfFiles = 0;
-            int onPageFiles = int.Parse(settings.Delay);
-            int onPageFilesAfter = int.Parse(settings.After);
-            int onPagecounter = 0;
+            int delaySeconds = int.Parse(settings.Delay);
+            int delayAfter = int.Parse(settings.After);
+            int signedSinceDelay = 0;
             bool sendResult = false;
             bool sendSignedDocuments = bool.Parse(settings.SendSignedDocuments);
             List<string> emails;
@@ -767,11 +767,11 @@ namespace EvdaRex.Classes
 
                     if (connectToSignServerResult)
                     {
-                        if (onPageFiles > 0)
-                            if (onPagecounter >= onPageFilesAfter)
+                        if (delaySeconds > 0)
+                            if (signedSinceDelay >= delayAfter)
                             {
-                                onPagecounter = 0;
-                                Thread.Sleep(onPageFiles * 1000);
+                                signedSinceDelay = 0;
+                                Thread.Sleep(delaySeconds * 1000);
                             }
 
                         if (settings.ShowGUI)
@@ -842,7 +842,7 @@ namespace EvdaRex.Classes
                                 if (settings.ShowGUI)
                                     if (settings.StatisticsShowForm)
                                         frmStatistics.AddSigned();
-                                onPagecounter++;
+                                signedSinceDelay++;
                             }
                         }
                         if (bool.Parse(settings.SendSignedDocuments) && (isFileSigned || signResult))
