@@ -229,7 +229,7 @@ namespace EvdaRex.Classes
         private static string SignFilesInDirectory(Settings settings)
         {
             bool cardReady = false; ;
-            bool isEncrypted64 = false;
+            bool isEncrypted = false;
             bool isPasswordProtected = false;
             bool isFileSigned = false;
             bool signResult = false;
@@ -367,7 +367,7 @@ namespace EvdaRex.Classes
                                 // Signature and protection state are read before merging and
                                 // adding logos, so logos go only onto unsigned files.
                                 isFileSigned = ValidatePdfSigned(fileName);
-                                isEncrypted64 = PDFUtils.IsEncrypted(fileName);
+                                isEncrypted = PDFUtils.IsEncrypted(fileName);
                                 isPasswordProtected = PDFUtils.IsPasswordProtected(fileName);
 
                                 if (settings.MergePDF1.Length > 0)
@@ -394,7 +394,7 @@ namespace EvdaRex.Classes
                                     // Checked again after the merge and logos, because those
                                     // rewrote the file.
                                     isFileSigned = ValidatePdfSigned(fileName);
-                                    if (isEncrypted64 || isPasswordProtected)
+                                    if (isEncrypted || isPasswordProtected)
                                     {
                                         //יש סיסמת משתמש - לא להחתים ולהעביר לתיקיה
                                         if (settings.ShowGUI)
@@ -492,7 +492,7 @@ namespace EvdaRex.Classes
                                     // Mail is attempted for a file signed now or skipped as already
                                     // signed, as long as it is not encrypted or protected. A file
                                     // whose signing failed is not mailed.
-                                    if (bool.Parse(settings.SendSignedDocuments) && !isEncrypted64 && !isPasswordProtected && (isFileSigned || signResult))
+                                    if (bool.Parse(settings.SendSignedDocuments) && !isEncrypted && !isPasswordProtected && (isFileSigned || signResult))
                                     {
                                         if (settings.ShowGUI)
                                             if (settings.StatisticsShowForm)
