@@ -986,7 +986,7 @@ namespace EvdaRex.Classes
         {
             try
             {
-                bool connectToSignServerResult = false;
+                bool cardReady = false;
                 AmazonUtils amazonUtils = new AmazonUtils(settings);
                 Shimara shimara = new Shimara();
                 FileInfo fi = null;
@@ -1025,12 +1025,12 @@ namespace EvdaRex.Classes
 
                         if (settings.CheckCardReaderBefore)
                         {
-                            connectToSignServerResult = ValidateSmartCardReady();
-                            if (!connectToSignServerResult)
+                            cardReady = ValidateSmartCardReady();
+                            if (!cardReady)
                                 return "כרטיס לא בתוך המכשיר";
                         }
                         else
-                            connectToSignServerResult = true;
+                            cardReady = true;
 
                         if (!settings.SecondSignature)
                         {
@@ -1111,7 +1111,7 @@ namespace EvdaRex.Classes
         {
             try
             {
-                bool connectToSignServerResult = false;
+                bool cardReady = false;
                 bool isFileSigned = false;
                 bool sendSignedDocuments = bool.Parse(settings.SendSignedDocuments);
                 int numberOfFiles = 0;
@@ -1163,12 +1163,12 @@ namespace EvdaRex.Classes
                     // with the not-in-reader message.
                     if (settings.CheckCardReaderBefore)
                     {
-                        connectToSignServerResult = ValidateSmartCardReady();
-                        if (!connectToSignServerResult)
+                        cardReady = ValidateSmartCardReady();
+                        if (!cardReady)
                             return "כרטיס לא בתוך המכשיר";
                     }
                     else
-                        connectToSignServerResult = true;
+                        cardReady = true;
 
                     // The remote file name goes through CombineInsideFolder, so a listing entry
                     // with ".." or a rooted path throws. The outer catch then shows a message, and
@@ -1251,7 +1251,7 @@ namespace EvdaRex.Classes
         {
             try
             {
-                bool connectToSignServerResult = false;
+                bool cardReady = false;
                 bool sendSignedDocuments = bool.Parse(settings.SendSignedDocuments);
                 int numberOfFiles = 0;
                 AmazonUtils amazonUtils;
@@ -1299,12 +1299,12 @@ namespace EvdaRex.Classes
 
                     if (settings.CheckCardReaderBefore)
                     {
-                        connectToSignServerResult = ValidateSmartCardReady();
-                        if (!connectToSignServerResult)
+                        cardReady = ValidateSmartCardReady();
+                        if (!cardReady)
                             return "כרטיס לא בתוך המכשיר";
                     }
                     else
-                        connectToSignServerResult = true;
+                        cardReady = true;
 
                     tempFile = CombineInsideFolder(Path.GetTempPath(), file);
                     amazonUtils.DownloadFile(settings.AmazonInFolder, file, tempFile);
