@@ -41,24 +41,24 @@ namespace EvdaRex.Classes
         {
             string[] ignoreDomains = settings.MailIgnoreDomains.Split(';');
             string result = string.Empty;
-            bool innerResult;
-            foreach (string s in emails)
+            bool ignored;
+            foreach (string email in emails)
             {
-                innerResult = false;
-                foreach (string s1 in ignoreDomains)
+                ignored = false;
+                foreach (string ignoreDomain in ignoreDomains)
                 {
-                    if (s1.Length > 3)
+                    if (ignoreDomain.Length > 3)
                     {
-                        if (s.Contains(s1))
+                        if (email.Contains(ignoreDomain))
                         {
-                            innerResult = true;
+                            ignored = true;
                             break;
                         }
                     }
                 }
-                if (!innerResult)
+                if (!ignored)
                 {
-                    result = s;
+                    result = email;
                     break;
                 }
             }
