@@ -40,7 +40,7 @@ namespace EvdaRex
             ToolTip1.SetToolTip(this.btnShowBatch, "הצג כיצד אפשר להריץ את התכנית בפקודה חיצונית");
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void frmMain_Load(object sender, EventArgs e)
         {
             
         }
