@@ -63,8 +63,7 @@ namespace EvdaRex.Classes
             try
             {
                 RegistryKey root = Registry.LocalMachine.OpenSubKey("Software\\microsoft\\windows\\currentversion\\app paths\\OUTLOOK.EXE");
-                string rootPath = (string)root.GetValue("Path");
-                return rootPath;
+                return (string)root.GetValue("Path");
             }
             catch
             {
@@ -178,8 +177,7 @@ namespace EvdaRex.Classes
 
         public bool Send()
         {
-            bool val = SendUsingOutlook();
-            return val;
+            return SendUsingOutlook();
         }
     }
 }
