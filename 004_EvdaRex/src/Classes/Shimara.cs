@@ -38,7 +38,7 @@ namespace EvdaRex.Classes
 
                 // The JSON property names must match the lowercase property names of Invoices and
                 // Invoice, or those fields stay unset.
-                invoices = (Invoices)(o as JToken).ToObject(typeof(Invoices));
+                invoices = (Invoices)o.ToObject(typeof(Invoices));
             }
             catch (Exception ex)
             {

@@ -102,7 +102,7 @@ namespace EvdaRex.Forms
                 float totalSeconds = (float)DateTime.Now.Subtract(StartRunTime).TotalSeconds;
                 // Seconds elapsed divided by documents signed, e.g. 30 s over 12 documents shows
                 // "2.50".
-                float avg = (float)(totalSeconds / float.Parse(this.txtTotalSignedDocs.Text));
+                float avg = totalSeconds / float.Parse(this.txtTotalSignedDocs.Text);
                 this.txtAvgSignDoc.Text = avg.ToString("f2");
                 this.Refresh(); Application.DoEvents();
             }
