@@ -26,19 +26,19 @@ namespace EvdaRex.Classes
             {
                 Settings settings = Settings.LoadSettings();
 
-                string fileListLink = string.Empty;
+                string fileListJson = string.Empty;
 
                 if (isSecondSignature)
-                    fileListLink = HttpWebUtils.GetHttpGetRequest(settings.AmazonFileListWebServiceUrl2ndSignature);
+                    fileListJson = HttpWebUtils.GetHttpGetRequest(settings.AmazonFileListWebServiceUrl2ndSignature);
                 else
-                    fileListLink = HttpWebUtils.GetHttpGetRequest(settings.AmazonFileListWebServiceUrl);
+                    fileListJson = HttpWebUtils.GetHttpGetRequest(settings.AmazonFileListWebServiceUrl);
 
 
-                JObject o = JObject.Parse(fileListLink);
+                JObject fileList = JObject.Parse(fileListJson);
 
                 // The JSON property names must match the lowercase property names of Invoices and
                 // Invoice, or those fields stay unset.
-                invoices = (Invoices)o.ToObject(typeof(Invoices));
+                invoices = (Invoices)fileList.ToObject(typeof(Invoices));
             }
             catch (Exception ex)
             {
