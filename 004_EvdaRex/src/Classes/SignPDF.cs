@@ -115,8 +115,8 @@ namespace EvdaRex.Classes
         /// </summary>
         public static bool ValidateSmartCardReady()
         {
-            RegistryKey rk1 = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion");
-            string productName = (string)rk1.GetValue("productName");
+            RegistryKey currentVersionKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion");
+            string productName = (string)currentVersionKey.GetValue("productName");
             // "10" is searched for anywhere in productName, and a missing value makes productName
             // null, which throws outside the try.
             if (!productName.Contains("10"))
@@ -726,7 +726,7 @@ namespace EvdaRex.Classes
                         frmStatistics.StartRunTime = DateTime.Now;
                         frmStatistics.Show();
                     }
-                SignPDF s = new SignPDF();
+                SignPDF signer = new SignPDF();
 
                 if (settings.ShowGUI)
                     if (settings.StatisticsShowForm)
@@ -734,7 +734,7 @@ namespace EvdaRex.Classes
 
                 // The session is kept in the instance field that SignPDFUsingSignedServer and
                 // DisconnectSignedServer use.
-                connectToSignServerResult = s.InitSignedServer(settings.User, settings.Password);
+                connectToSignServerResult = signer.InitSignedServer(settings.User, settings.Password);
                 if (!connectToSignServerResult)
                 {
                     return "לא הצלחנו להתחבר לשרת החתימות";
@@ -786,7 +786,7 @@ namespace EvdaRex.Classes
 
                             // The logo path is fixed, and Reason, Contact and Location are passed
                             // empty.
-                            signResult = s.SignPDFUsingSignedServer(settings.User, settings.Password, fileName, @"C:\IxraLin\vendorlogo.jpg", "", "", "");
+                            signResult = signer.SignPDFUsingSignedServer(settings.User, settings.Password, fileName, @"C:\IxraLin\vendorlogo.jpg", "", "", "");
                             if (!signResult)
                             {
                                 if (settings.ShowGUI)
@@ -955,7 +955,7 @@ namespace EvdaRex.Classes
                 }
 
                 // Logout happens only on the normal path. An exception inside the loop skips it.
-                s.DisconnectSignedServer();
+                signer.DisconnectSignedServer();
                 if (settings.ShowGUI)
                     if (settings.StatisticsShowForm)
                         frmStatistics.txtStatus.Text += "מתנתק לשרת חתימות\r\n";
