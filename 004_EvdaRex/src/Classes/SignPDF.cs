@@ -294,7 +294,6 @@ namespace EvdaRex.Classes
                         frmStatistics.Show();
                     }
 
-                string result;
                 foreach (string fileName in fileNames)
                 {
 
@@ -538,8 +537,7 @@ namespace EvdaRex.Classes
                                                     frmStatistics.txtStatus.Text += " נמצאו " + emails.Count + " כתובות ";
                                                     foreach (string email in emails)
                                                     {
-                                                        result = email;
-                                                        frmStatistics.txtStatus.Text += result + ",";
+                                                        frmStatistics.txtStatus.Text += email + ",";
                                                     }
                                                     frmStatistics.txtStatus.Text += "\r\n";
                                                 }
@@ -550,30 +548,28 @@ namespace EvdaRex.Classes
                                             {
                                                 foreach (string email in emails)
                                                 {
-                                                    result = email;
                                                     if (settings.ShowGUI)
                                                         if (settings.StatisticsShowForm)
-                                                            frmStatistics.txtStatus.Text += "בודק האם לשלוח מסמך לכתובת ... " + result;
+                                                            frmStatistics.txtStatus.Text += "בודק האם לשלוח מסמך לכתובת ... " + email;
 
-                                                    sendResult = SendMail(settings, ref sendResult, fileInfo, ref target, frmStatistics, fileName, result);
+                                                    sendResult = SendMail(settings, ref sendResult, fileInfo, ref target, frmStatistics, fileName, email);
                                                     if (sendResult)
                                                         methodMailSentSuccessfuly = true;
                                                     if (settings.ShowGUI)
                                                         if (settings.StatisticsShowForm)
                                                             if (sendResult)
-                                                                frmStatistics.txtStatus.Text += " מייל נשלח בהצלחה לכתובת. " + result + "\r\n";
+                                                                frmStatistics.txtStatus.Text += " מייל נשלח בהצלחה לכתובת. " + email + "\r\n";
                                                             else
-                                                                frmStatistics.txtStatus.Text += " מייל לא נשלח - ברשימת התעלמות  " + result + "\r\n";
+                                                                frmStatistics.txtStatus.Text += " מייל לא נשלח - ברשימת התעלמות  " + email + "\r\n";
                                                 }
                                             }
                                             else if (settings.SendToFirstEmailOnly)
                                             {
-                                                result = emails[0];
                                                 if (settings.ShowGUI)
                                                     if (settings.StatisticsShowForm)
                                                         frmStatistics.txtStatus.Text += "בודק האם לשלוח מסמך לכתובת ראשונה בלבד " + emails[0];
 
-                                                sendResult = SendMail(settings, ref sendResult, fileInfo, ref target, frmStatistics, fileName, result);
+                                                sendResult = SendMail(settings, ref sendResult, fileInfo, ref target, frmStatistics, fileName, emails[0]);
                                                 if (sendResult)
                                                     methodMailSentSuccessfuly = true;
                                                 if (settings.ShowGUI)
@@ -1152,7 +1148,6 @@ namespace EvdaRex.Classes
                 FileInfo fi;
                 string fileContent;
                 List<string> emails = null;
-                string result;
                 foreach (string file in amazonUtils.files)
                 {
                     numberOfFiles++;
@@ -1204,14 +1199,12 @@ namespace EvdaRex.Classes
                             {
                                 foreach (string email in emails)
                                 {
-                                    result = email;
-                                    SendMail(settings, frmStatistics, tempFile, result);
+                                    SendMail(settings, frmStatistics, tempFile, email);
                                 }
                             }
                             else if (settings.SendToFirstEmailOnly)
                             {
-                                result = emails[0];
-                                SendMail(settings, frmStatistics, tempFile, result);
+                                SendMail(settings, frmStatistics, tempFile, emails[0]);
                             }
 
                             else if (settings.SendToFirstNumberOfEmails)
