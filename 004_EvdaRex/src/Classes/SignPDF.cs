@@ -370,7 +370,7 @@ namespace EvdaRex.Classes
                                 isPasswordProtected = PDFUtils.IsPasswordProtected(fileName);
 
                                 if (settings.MergePDF1.Length > 0)
-                                    MergePDFFIles1(settings, fileName);
+                                    MergePDFFiles1(settings, fileName);
                                 if (settings.AddLogos)
                                     if (!isFileSigned)
                                         AddLogos(settings, fileName);
@@ -756,7 +756,7 @@ namespace EvdaRex.Classes
                     isFileSigned = ValidatePdfSigned(fileName);
 
                     if (settings.MergePDF1.Length > 0)
-                        MergePDFFIles1(settings, fileName);
+                        MergePDFFiles1(settings, fileName);
                     if (settings.AddLogos)
                         if (!isFileSigned)
                         AddLogos(settings, fileName);
@@ -960,7 +960,7 @@ namespace EvdaRex.Classes
             }
         }
 
-        private static void MergePDFFIles1(Settings settings, string source)
+        private static void MergePDFFiles1(Settings settings, string source)
         {
             try
             {
@@ -1339,7 +1339,7 @@ namespace EvdaRex.Classes
             {
                 // The downloaded file at filePath is copied aside so the merge can read the old
                 // content from the copy while writing its result back to filePath. Errors are
-                // swallowed just as in MergePDFFIles1.
+                // swallowed just as in MergePDFFiles1.
                 string target = filePath + ".temp";
 
                 File.Delete(target);
