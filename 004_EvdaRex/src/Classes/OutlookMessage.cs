@@ -160,14 +160,14 @@ namespace EvdaRex.Classes
             DirectoryInfo diSignatureDir = new DirectoryInfo(MicrosoftSignatureFolder);
             if (diSignatureDir.Exists)
             {
-                FileInfo[] tempFile = diSignatureDir.GetFiles("*.htm");
-                if (tempFile.Length > 0)
+                FileInfo[] signatureFiles = diSignatureDir.GetFiles("*.htm");
+                if (signatureFiles.Length > 0)
                 {
-                    using (StreamReader SignatureReader = new StreamReader(tempFile[0].FullName, Encoding.Default))
+                    using (StreamReader SignatureReader = new StreamReader(signatureFiles[0].FullName, Encoding.Default))
                         DefaultSignature = SignatureReader.ReadToEnd();
                     if (!string.IsNullOrEmpty(DefaultSignature))
                     {
-                        string SignatureName = tempFile[0].Name.Replace(tempFile[0].Extension, string.Empty);
+                        string SignatureName = signatureFiles[0].Name.Replace(signatureFiles[0].Extension, string.Empty);
                         DefaultSignature = DefaultSignature.Replace(SignatureName + "_files/", MicrosoftSignatureFolder + "/" + SignatureName + "_files/");
                     }
                 }
