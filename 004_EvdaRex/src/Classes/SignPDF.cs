@@ -8,7 +8,6 @@ using iTextSharp.text.exceptions;
 using System.Diagnostics;
 using Net.Pkcs11Interop.PDF;
 using com.evvirio.prosigner.mw.api;
-using com.evvirio.prosigner.mw.helpers;
 using EvdaRex.Forms;
 using System.Drawing;
 using System.Drawing.Printing;
